@@ -1079,7 +1079,8 @@ namespace JalvoRia.ExcelCreator {
 				return;
 			// get translate and mirroe attribute.
 			float[] matrix = viewGraphics.Transform.Elements;
-			RectangleF clip = viewGraphics.ClipBounds;
+			// ClipBounds is in world units, so it is mapped to page space like the points.
+			RectangleF clip = GetDrawArea(ConvertPagePoints(GetRectPoints(viewGraphics.ClipBounds), matrix));
 			PointF[] relpos = ConvertPagePoints(points, matrix);
 			// statment draw points
 			RectangleF area = GetDrawArea(relpos);
