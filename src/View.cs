@@ -11,13 +11,24 @@ namespace JalvoRia.ExcelCreator
 	{
 		private Document document;
 
+		/// <summary>device units per inch of the output, set by SetDpi</summary>
+		private int dpiX = 96;
+		private int dpiY = 96;
+
+		/// <summary>every page MakeItem has laid out, in output order</summary>
+		private List<PageData> pages;
+
 		public Document Document
 		{
 			get { return document; }
 			set { document = value; }
 		}
 
-		public void SetDpi(int dpiX, int dpiY) { throw new NotImplementedException(); }
+		public void SetDpi(int dpiX, int dpiY)
+		{
+			this.dpiX = dpiX;
+			this.dpiY = dpiY;
+		}
 
 		/// <summary>
 		/// Scales the sheet, splits it into pages and appends one PageData per page.
