@@ -21,6 +21,14 @@ namespace JalvoRia.PDF
 		public string UserPassword { get; set; }
 		public PdfEncryptionType EncryptionType { get; set; }
 		public PdfPermit Permit { get; set; }
+		/// <summary>font names embedded whole; others are embedded as a subset</summary>
+		public string[] EmbedFonts { get; set; }
+		/// <summary>EUDC font files for the three fonts PdfCreator.PdfEUDCFiles names</summary>
+		public string[][] EudcFiles { get; set; }
+		/// <summary>draw a backslash as the yen sign</summary>
+		public bool IsReplaceYenSign { get; set; }
+		/// <summary>embed the listed Japanese fonts whole under their plain PostScript name</summary>
+		public bool IsRegacyFontStyle { get; set; }
 
 		/// <summary>
 		/// Adds a page of the given size in points and returns its graphics at dpi.
