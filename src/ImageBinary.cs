@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 
 namespace JalvoRia.ExcelCreator
 {
@@ -8,10 +9,36 @@ namespace JalvoRia.ExcelCreator
 	/// </summary>
 	public class ImageBinary
 	{
-		public ImageBinary(byte[] data, Type type) { throw new NotImplementedException(); }
+		private readonly byte[] data;
+		private Image image;
 
-		public Image ReadImage() { throw new NotImplementedException(); }
+		/// <summary>
+		/// The picture's format is read from its bytes when decoded; type names it for callers.
+		/// </summary>
+		public ImageBinary(byte[] data, Type type)
+		{
+			this.data = data;
+		}
 
-		public void CloseImage() { throw new NotImplementedException(); }
+		/// <summary>
+		/// The decoded picture (a Metafile for Emf and Wmf); the same one until CloseImage.
+		/// </summary>
+		public Image ReadImage()
+		{
+			if (this.image == null)
+			{
+				this.image = Image.FromStream(new MemoryStream(this.data));
+			}
+			return this.image;
+		}
+
+		public void CloseImage()
+		{
+			if (this.image != null)
+			{
+				this.image.Dispose();
+				this.image = null;
+			}
+		}
 	}
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using JalvoRia.ExcelCreatorShared;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Security;
 
 namespace JalvoRia.PDF
 {
@@ -9,7 +13,13 @@ namespace JalvoRia.PDF
 	/// </summary>
 	public class Document
 	{
-		public Document() { throw new NotImplementedException(); }
+		private readonly PdfDocument pdf = new PdfDocument();
+		private readonly List<Drawing.Graphics> pages = new List<Drawing.Graphics>();
+
+		public Document()
+		{
+			Fonts.FontResolver.Register();
+		}
 
 		public Resources Resources { get; } = new Resources();
 		public string Title { get; set; }
@@ -33,9 +43,62 @@ namespace JalvoRia.PDF
 		/// <summary>
 		/// Adds a page of the given size in points and returns its graphics at dpi.
 		/// </summary>
-		public Drawing.Graphics AddPage(double width, double height, float dpiX, float dpiY) { throw new NotImplementedException(); }
+		public Drawing.Graphics AddPage(double width, double height, float dpiX, float dpiY)
+		{
+			PdfPage page = this.pdf.AddPage();
+			page.Width = XUnit.FromPoint(width);
+			page.Height = XUnit.FromPoint(height);
+			Drawing.Graphics graphics = new Drawing.Graphics(this, XGraphics.FromPdfPage(page), dpiX, dpiY);
+			this.pages.Add(graphics);
+			return graphics;
+		}
 
-		public void Save(Stream stream) { throw new NotImplementedException(); }
+		/// <summary>
+		/// Ends drawing on every page and writes the PDF; the stream stays open.
+		/// </summary>
+		public void Save(Stream stream)
+		{
+			foreach (Drawing.Graphics page in this.pages)
+			{
+				page.Close();
+			}
+			this.pdf.Info.Title = this.Title ?? "";
+			this.pdf.Info.Author = this.Author ?? "";
+			this.pdf.Info.Subject = this.Subject ?? "";
+			this.pdf.Info.Creator = this.Creator ?? "";
+			if (!string.IsNullOrEmpty(this.Producer))
+			{
+				// PDFsharp writes its own name first and keeps this one as the original.
+				this.pdf.Info.Elements.SetString("/Producer", this.Producer);
+			}
+			if (!string.IsNullOrEmpty(this.OwnerPassword) || !string.IsNullOrEmpty(this.UserPassword))
+			{
+				PdfSecuritySettings security = this.pdf.SecuritySettings;
+				security.OwnerPassword = this.OwnerPassword ?? "";
+				security.UserPassword = this.UserPassword ?? "";
+				switch (this.EncryptionType)
+				{
+					case PdfEncryptionType.RC4_40:
+						this.pdf.SecurityHandler.SetEncryptionToV1();
+						break;
+					case PdfEncryptionType.RC4_128:
+						this.pdf.SecurityHandler.SetEncryptionToV2With128Bits();
+						break;
+					default:
+						this.pdf.SecurityHandler.SetEncryptionToV4UsingAES(true);
+						break;
+				}
+				security.PermitPrint = (this.Permit & PdfPermit.Print) != 0;
+				security.PermitModifyDocument = (this.Permit & PdfPermit.Modify) != 0;
+				// PDFsharp has one bit for copying and extracting content.
+				security.PermitExtractContent = (this.Permit & (PdfPermit.Copy | PdfPermit.Extract)) != 0;
+				security.PermitAnnotations = (this.Permit & PdfPermit.Annotate) != 0;
+				security.PermitFormsFill = (this.Permit & PdfPermit.FillForm) != 0;
+				security.PermitAssembleDocument = (this.Permit & PdfPermit.Assemble) != 0;
+				security.PermitFullQualityPrint = (this.Permit & PdfPermit.FullQualityPrint) != 0;
+			}
+			this.pdf.Save(stream, false);
+		}
 	}
 
 	/// <summary>

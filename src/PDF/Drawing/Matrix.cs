@@ -7,8 +7,16 @@ namespace JalvoRia.PDF.Drawing
 	/// </summary>
 	public class Matrix
 	{
-		public Matrix(System.Drawing.Drawing2D.Matrix matrix) { throw new NotImplementedException(); }
+		private readonly System.Drawing.Drawing2D.Matrix matrix;
 
-		public System.Drawing.Drawing2D.Matrix TransformMatrix { get { throw new NotImplementedException(); } }
+		public Matrix(System.Drawing.Drawing2D.Matrix matrix)
+		{
+			this.matrix = matrix;
+		}
+
+		public System.Drawing.Drawing2D.Matrix TransformMatrix
+		{
+			get { return this.matrix; }
+		}
 	}
 }
