@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using JalvoRia.ExcelCreatorShared;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -15,6 +16,11 @@ namespace JalvoRia.PDF
 	{
 		private readonly PdfDocument pdf = new PdfDocument();
 		private readonly List<Drawing.Graphics> pages = new List<Drawing.Graphics>();
+
+		/// <summary>
+		/// PDFsharp's names of the legacy fonts' faces and their PostScript names.
+		/// </summary>
+		internal readonly Dictionary<string, string> PlainNames = new Dictionary<string, string>();
 
 		public Document()
 		{
@@ -61,6 +67,21 @@ namespace JalvoRia.PDF
 			foreach (Drawing.Graphics page in this.pages)
 			{
 				page.Close();
+			}
+			// A legacy font is named without PDFsharp's subset tag, by its PostScript name (a style
+			// PDFsharp adds after a comma stays).
+			foreach (PdfDictionary font in this.pdf.Internals.GetAllObjects().OfType<PdfDictionary>())
+			{
+				foreach (string key in new string[] { "/BaseFont", "/FontName" })
+				{
+					string name = font.Elements.GetName(key);
+					string stem = name.Substring(name.IndexOf('+') + 1).Split(',')[0];
+					string plain;
+					if (name.IndexOf('+') > 0 && this.PlainNames.TryGetValue(stem, out plain))
+					{
+						font.Elements.SetName(key, "/" + plain + name.Substring(name.IndexOf('+') + 1 + stem.Length));
+					}
+				}
 			}
 			this.pdf.Info.Title = this.Title ?? "";
 			this.pdf.Info.Author = this.Author ?? "";

@@ -458,6 +458,8 @@ namespace JalvoRia.PDF.Drawing
 		/// </summary>
 		private XFont[] MakeFonts(string text, Font font)
 		{
+			// Mono's Font.Name gives the substitute of a family it lacks, OriginalFontName the
+			// name asked for.
 			string family = font.OriginalFontName ?? font.Name;
 			int index = Array.IndexOf(EudcFonts, family);
 			string eudc = null;
@@ -475,15 +477,20 @@ namespace JalvoRia.PDF.Drawing
 		}
 
 		/// <summary>
-		/// Mono's Font.Name gives the substitute of a family it lacks; OriginalFontName the name
-		/// asked for. The XFont of family (or, when it is not installed, of a face with text's glyphs) at the
-		/// font's size in device units, embedded whole when named in EmbedFonts or a legacy font.
+		/// The XFont of family (or of the face FontResolver.Choose finds for text) at the font's
+		/// size in device units, embedded whole when EmbedFonts names it; a legacy font is also
+		/// marked to be saved under its plain PostScript name.
 		/// </summary>
 		private XFont MakeFont(string family, string text, Font font)
 		{
-			string name = FontResolver.Instance.IsInstalled(family) ? family : FontResolver.Instance.Fallback(family, text);
-			bool whole = (this.document.EmbedFonts != null && this.document.EmbedFonts.Contains(family, StringComparer.OrdinalIgnoreCase))
-				|| (this.document.IsRegacyFontStyle && RegacyFonts.Contains(family));
+			string name = FontResolver.Instance.Choose(family, text);
+			bool regacy = this.document.IsRegacyFontStyle && RegacyFonts.Contains(family);
+			bool whole = regacy || (this.document.EmbedFonts != null && this.document.EmbedFonts.Contains(family, StringComparer.OrdinalIgnoreCase));
+			if (regacy)
+			{
+				string[] plain = FontResolver.Instance.PlainName(name, font.Bold, font.Italic);
+				this.document.PlainNames[plain[0]] = plain[1];
+			}
 			double size = font.Unit == GraphicsUnit.Pixel || font.Unit == GraphicsUnit.World ? font.Size : font.SizeInPoints * this.dpiY / 72;
 			return new XFont(name, size, (XFontStyleEx)(int)font.Style, new XPdfFontOptions(PdfFontEncoding.Unicode, whole ? PdfFontEmbedding.EmbedCompleteFontFile : PdfFontEmbedding.TryComputeSubset));
 		}

@@ -28,6 +28,8 @@ namespace JalvoRia.PDF.Fonts
 			public string Family;
 			public bool Bold;
 			public bool Italic;
+			public string FullName;
+			public string PostScript;
 			public List<uint[]> Ranges;
 		}
 
@@ -42,38 +44,49 @@ namespace JalvoRia.PDF.Fonts
 			}
 		}
 
-		public bool IsInstalled(string family)
+		/// <summary>
+		/// The family if it is installed and has every glyph of text; else an installed family
+		/// that has them: Japanese faces first for a Japanese family name, DejaVu Sans first
+		/// otherwise, any installed face at last.
+		/// </summary>
+		public string Choose(string family, string text)
 		{
-			return this.Families.ContainsKey(family.ToLowerInvariant());
+			lock (this.sync)
+			{
+				List<Face> faces;
+				if (this.Families.TryGetValue(family.ToLowerInvariant(), out faces) && faces.Count > 0 && CoversAll(faces[0], text))
+				{
+					return family;
+				}
+				bool mincho = family.IndexOf("明朝") >= 0 || family.IndexOf("mincho", StringComparison.OrdinalIgnoreCase) >= 0;
+				bool fixedPitch = (family.StartsWith("ＭＳ") || family.StartsWith("MS")) && family.IndexOfAny(new char[] { 'P', 'Ｐ' }) < 0;
+				List<string> names = new List<string>(mincho ? new string[] { "IPAPMincho", "IPAMincho" } : new string[] { "IPAPGothic", "IPAGothic" });
+				if (fixedPitch)
+				{
+					names.Reverse();
+				}
+				bool japanese = mincho || fixedPitch || family.StartsWith("HG") || family.Any(c => c >= '\u2E80');
+				names.Insert(japanese ? 2 : 0, "DejaVu Sans");
+				List<Face> candidates = names.Where(n => this.families.ContainsKey(n.ToLowerInvariant())).Select(n => this.families[n.ToLowerInvariant()][0]).ToList();
+				Face found = candidates.Concat(this.families.Values.Select(f => f[0])).FirstOrDefault(f => CoversAll(f, text));
+				return (found ?? candidates.FirstOrDefault() ?? this.families.Values.First()[0]).Family;
+			}
 		}
 
 		/// <summary>
-		/// An installed family whose face has every glyph of text: Japanese faces first for a
-		/// Japanese family name or when DejaVu Sans lacks a glyph, any installed face at last.
+		/// {the name PDFsharp gives the face (its English full name less "bold" and "italic"),
+		/// the face's PostScript name}.
 		/// </summary>
-		public string Fallback(string family, string text)
+		public string[] PlainName(string family, bool bold, bool italic)
 		{
-			bool mincho = family.IndexOf("明朝") >= 0 || family.IndexOf("mincho", StringComparison.OrdinalIgnoreCase) >= 0;
-			bool fixedPitch = (family.StartsWith("ＭＳ") || family.StartsWith("MS")) && family.IndexOfAny(new char[] { 'P', 'Ｐ' }) < 0;
-			List<string> names = new List<string>(mincho ? new string[] { "IPAPMincho", "IPAMincho" } : new string[] { "IPAPGothic", "IPAGothic" });
-			if (fixedPitch)
+			Face face = this.Pick(family, bold, italic);
+			string name = face.FullName ?? "";
+			foreach (string word in new string[] { "bold", "italic" })
 			{
-				names.Reverse();
+				int at = name.IndexOf(word, StringComparison.OrdinalIgnoreCase);
+				name = at > 0 ? name.Remove(at, word.Length) : name;
 			}
-			bool japanese = mincho || fixedPitch || family.StartsWith("HG") || family.Any(c => c >= '\u2E80');
-			names.Insert(japanese ? 2 : 0, "DejaVu Sans");
-			List<Face> faces = names.Where(n => this.IsInstalled(n)).Select(n => this.Families[n.ToLowerInvariant()][0]).ToList();
-			lock (this.sync)
-			{
-				foreach (Face face in faces.Concat(this.Families.Values.Select(f => f[0])))
-				{
-					if (text.All(c => char.IsSurrogate(c) || char.IsControl(c) || Covers(face, c)))
-					{
-						return face.Family;
-					}
-				}
-			}
-			return faces.Count > 0 ? faces[0].Family : this.Families.Values.First()[0].Family;
+			return new string[] { name.Trim(), face.PostScript };
 		}
 
 		/// <summary>
@@ -95,16 +108,24 @@ namespace JalvoRia.PDF.Fonts
 
 		public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
 		{
+			Face face = this.Pick(familyName, bold, italic);
+			return face == null ? null : new FontResolverInfo(face.Path + "#" + face.Index, bold && !face.Bold, italic && !face.Italic);
+		}
+
+		/// <summary>
+		/// The family's face of the style, else of the weight, else the regular one.
+		/// </summary>
+		private Face Pick(string family, bool bold, bool italic)
+		{
 			List<Face> faces;
-			if (!this.Families.TryGetValue(familyName.ToLowerInvariant(), out faces) || faces.Count == 0)
+			if (!this.Families.TryGetValue(family.ToLowerInvariant(), out faces) || faces.Count == 0)
 			{
 				return null;
 			}
-			Face face = faces.FirstOrDefault(f => f.Bold == bold && f.Italic == italic)
+			return faces.FirstOrDefault(f => f.Bold == bold && f.Italic == italic)
 				?? faces.FirstOrDefault(f => f.Bold == bold && !f.Italic)
 				?? faces.FirstOrDefault(f => !f.Bold && !f.Italic)
 				?? faces[0];
-			return new FontResolverInfo(face.Path + "#" + face.Index, bold && !face.Bold, italic && !face.Italic);
 		}
 
 		/// <summary>
@@ -175,7 +196,7 @@ namespace JalvoRia.PDF.Fonts
 										{
 											found[name.ToLowerInvariant()] = list = new List<Face>();
 										}
-										list.Add(new Face { Path = face.Path, Index = face.Index, Family = name, Bold = face.Bold, Italic = face.Italic });
+										list.Add(new Face { Path = face.Path, Index = face.Index, Family = name, Bold = face.Bold, Italic = face.Italic, FullName = face.FullName, PostScript = face.PostScript });
 									}
 								}
 							}
@@ -209,21 +230,31 @@ namespace JalvoRia.PDF.Fonts
 						continue;
 					}
 					HashSet<string> names = new HashSet<string>();
+					Face face = new Face { Path = path, Index = i, Bold = (U16(data, head + 44) & 1) != 0, Italic = (U16(data, head + 44) & 2) != 0 };
 					int strings = name + U16(data, name + 4);
 					for (int r = 0; r < U16(data, name + 2); r++)
 					{
 						int rec = name + 6 + r * 12;
 						int platform = U16(data, rec);
-						if (U16(data, rec + 6) != 1 || platform == 2)
-						{
-							continue;
-						}
+						int id = U16(data, rec + 6);
 						int start = strings + U16(data, rec + 10);
 						int length = U16(data, rec + 8);
-						names.Add(platform == 1 ? Encoding.ASCII.GetString(data, start, length) : Encoding.BigEndianUnicode.GetString(data, start, length));
+						string text = platform == 1 ? Encoding.ASCII.GetString(data, start, length) : Encoding.BigEndianUnicode.GetString(data, start, length);
+						if (id == 1 && platform != 2)
+						{
+							names.Add(text);
+						}
+						else if (id == 4 && platform == 3 && U16(data, rec + 4) == 0x409 && face.FullName == null)
+						{
+							face.FullName = text;
+						}
+						else if (id == 6 && face.PostScript == null)
+						{
+							face.PostScript = text;
+						}
 					}
-					int style = U16(data, head + 44);
-					faces.Add(new Face { Path = path, Index = i, Family = string.Join("\n", names), Bold = (style & 1) != 0, Italic = (style & 2) != 0 });
+					face.Family = string.Join("\n", names);
+					faces.Add(face);
 				}
 			}
 			catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is IndexOutOfRangeException || e is ArgumentException)
@@ -233,9 +264,10 @@ namespace JalvoRia.PDF.Fonts
 		}
 
 		/// <summary>
-		/// Whether the face's cmap (format 4 or 12 of the Windows Unicode subtables) maps c.
+		/// Whether the face's cmap (format 4 or 12 of the Windows subtables) maps every
+		/// character of text.
 		/// </summary>
-		private static bool Covers(Face face, char c)
+		private static bool CoversAll(Face face, string text)
 		{
 			if (face.Ranges == null)
 			{
@@ -267,7 +299,7 @@ namespace JalvoRia.PDF.Fonts
 					}
 				}
 			}
-			return face.Ranges.Any(r => r[0] <= c && c <= r[1]);
+			return text.All(c => char.IsSurrogate(c) || char.IsControl(c) || face.Ranges.Any(r => r[0] <= c && c <= r[1]));
 		}
 
 		private static int FaceOffset(byte[] data, int index)
