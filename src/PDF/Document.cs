@@ -75,22 +75,19 @@ namespace JalvoRia.PDF
 				foreach (string key in new string[] { "/BaseFont", "/FontName" })
 				{
 					string name = font.Elements.GetName(key);
-					string stem = name.Substring(name.IndexOf('+') + 1).Split(',')[0];
+					string[] parts = name.Substring(name.IndexOf('+') + 1).Split(new char[] { ',' }, 2);
 					string plain;
-					if (name.IndexOf('+') > 0 && this.PlainNames.TryGetValue(stem, out plain))
+					if (name.IndexOf('+') > 0 && this.PlainNames.TryGetValue(parts[0], out plain))
 					{
-						font.Elements.SetName(key, "/" + plain + name.Substring(name.IndexOf('+') + 1 + stem.Length));
+						font.Elements.SetName(key, "/" + plain + (parts.Length > 1 ? "," + parts[1] : ""));
 					}
 				}
 			}
-			this.pdf.Info.Title = this.Title ?? "";
-			this.pdf.Info.Author = this.Author ?? "";
-			this.pdf.Info.Subject = this.Subject ?? "";
-			this.pdf.Info.Creator = this.Creator ?? "";
-			if (!string.IsNullOrEmpty(this.Producer))
+			// PDFsharp writes its own name first in Producer and keeps this one as the original.
+			string[][] info = { new string[] { "/Title", this.Title }, new string[] { "/Author", this.Author }, new string[] { "/Subject", this.Subject }, new string[] { "/Creator", this.Creator }, new string[] { "/Producer", this.Producer } };
+			foreach (string[] entry in info.Where(e => !string.IsNullOrEmpty(e[1])))
 			{
-				// PDFsharp writes its own name first and keeps this one as the original.
-				this.pdf.Info.Elements.SetString("/Producer", this.Producer);
+				this.pdf.Info.Elements.SetString(entry[0], entry[1]);
 			}
 			if (!string.IsNullOrEmpty(this.OwnerPassword) || !string.IsNullOrEmpty(this.UserPassword))
 			{

@@ -167,5 +167,121 @@ namespace JalvoRia.ExcelCreator.Tests
 				Assert.Equal(vg.MeasureCharacterRanges("\u845B\u57CE", font), vg.MeasureCharacterRanges("\u845B\U000E0100\u57CE\uFE00", font));
 			}
 		}
+	
+		[Fact]
+		public void ClipCombinesInDeviceUnitsByEveryMode()
+		{
+			CombineMode[] modes = { CombineMode.Intersect, CombineMode.Union, CombineMode.Exclude, CombineMode.Complement };
+			byte[] bytes = Pdf(new PDF.Document(), vg =>
+			{
+				for (int i = 0; i < modes.Length; i++)
+				{
+					vg.SetClip(new Rectangle(0, i * 60, 100, 50));
+					vg.SetClip(new Region(new Rectangle(50, i * 60, 100, 50)), modes[i]);
+					vg.FillRectangle(Brushes.Lime, 0, i * 60, 300, 50);
+					vg.ResetClip(new Region(), CombineMode.Replace);
+				}
+				// A clip set under a transform is kept in device units when the transform changes.
+				vg.ScaleTransform(2, 2);
+				vg.SetClip(new Rectangle(0, 150, 25, 25));
+				vg.ScaleTransform(0.5f, 0.5f);
+				vg.FillRectangle(Brushes.Lime, 0, 300, 300, 50);
+			});
+			using (PdfDocument pdf = PdfDocument.Open(bytes, new ParsingOptions { ClipPaths = true }))
+			{
+				var boxes = pdf.GetPage(1).Paths.Select(p => p.GetBoundingRectangle().Value).OrderByDescending(b => b.Top).ToList();
+				// Device x ranges: 50..100, 0..150, 0..50, 100..150, 0..50.
+				AssertBox(new[] { 37.5, 75, 0, 112.5, 0, 37.5, 75, 112.5, 0, 37.5 }, boxes.SelectMany(b => new[] { b.Left, b.Right }).ToArray());
+			}
+		}
+
+		[Fact]
+		public void PicturesAndPatternsAreStoredAsAsked()
+		{
+			foreach (bool jpeg in new[] { false, true })
+			{
+				foreach (bool opaque in new[] { false, true })
+				{
+					PDF.Document document = new PDF.Document();
+					byte[] bytes = Pdf(document, vg =>
+					{
+						vg.ImageType = jpeg ? PDF.Objects.ImageObject.ImageType.Jpeg : PDF.Objects.ImageObject.ImageType.Bitmap;
+						document.Resources.DisableTransparent = opaque;
+						vg.DrawImage(Png(), Type.Png, new Point(10, 10));
+					});
+					using (PdfDocument pdf = PdfDocument.Open(bytes))
+					{
+						var image = pdf.GetPage(1).GetImages().Single();
+						Assert.Equal(jpeg ? "/DCTDecode" : "/FlateDecode", image.ImageDictionary.Data["Filter"].ToString());
+						Assert.Equal(!jpeg && !opaque, image.ImageDictionary.Data.ContainsKey("SMask"));
+						AssertBox(new[] { 7.5, 15, 7.5 }, image.BoundingBox.Left, image.BoundingBox.Width, image.BoundingBox.Height);
+					}
+				}
+			}
+			// A brush other than a solid one is painted as a picture of the shape's bounds.
+			byte[] pattern = Pdf(new PDF.Document(), vg => vg.FillRectangle(new HatchBrush(HatchStyle.Cross, Color.Blue, Color.Yellow), new Rectangle(20, 40, 40, 30)));
+			using (PdfDocument pdf = PdfDocument.Open(pattern))
+			{
+				var image = pdf.GetPage(1).GetImages().Single();
+				Assert.Equal(new[] { 40, 30 }, new[] { image.WidthInSamples, image.HeightInSamples });
+				AssertBox(new[] { 15, 400 - 30, 30, 22.5 }, image.BoundingBox.Left, image.BoundingBox.Top, image.BoundingBox.Width, image.BoundingBox.Height);
+			}
+		}
+
+		[Fact]
+		public void FontsFallBackEmbedAndReplaceAsAsked()
+		{
+			string dejavu = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+			string serif = "/usr/share/fonts/truetype/liberation/LiberationSerif-Regular.ttf";
+			PDF.Document document = new PDF.Document { IsRegacyFontStyle = true, IsReplaceYenSign = true, EmbedFonts = new[] { "Liberation Serif" }, EudcFiles = new[] { new[] { "/no/such.ttf" }, new[] { dejavu, dejavu, dejavu } } };
+			byte[] bytes = Pdf(document, vg =>
+			{
+				// A legacy font, a backslash, a Private Use Area character from the EUDC file.
+				vg.DrawString("明\\1\uF6C5", new Font("ＭＳ Ｐ明朝", 10), Brushes.Black, 0, 0);
+				vg.DrawString("abc", new Font("No Such Font", 10), Brushes.Black, 0, 20);
+				vg.DrawString("日本", new Font("No Such Font", 10), Brushes.Black, 0, 40);
+				vg.DrawString("serif", new Font("Liberation Serif", 10), Brushes.Black, 0, 60);
+			});
+			using (PdfDocument pdf = PdfDocument.Open(bytes))
+			{
+				var letters = pdf.GetPage(1).Letters;
+				Func<string, string> fontOf = value => letters.First(l => l.Value == value).FontName;
+				Assert.Equal("IPAPMincho", fontOf("明"));
+				Assert.Equal("IPAPMincho", fontOf("\u00A5"));
+				Assert.Matches(@"^[A-Z]{6}\+DejaVu Sans$", fontOf("\uF6C5"));
+				Assert.Matches(@"^[A-Z]{6}\+DejaVu Sans$", fontOf("a"));
+				Assert.Matches(@"^[A-Z]{6}\+IPAPGothic$", fontOf("日"));
+				Assert.Matches(@"^[A-Z]{6}\+Liberation Serif$", fontOf("s"));
+			}
+			// Liberation Serif and the legacy font are embedded whole; DejaVu Sans as a subset.
+			string text = System.Text.Encoding.ASCII.GetString(bytes);
+			Assert.Contains("/Length1 " + new FileInfo(serif).Length + "/", text);
+			Assert.Contains("/Length1 " + new FileInfo("/usr/share/fonts/opentype/ipafont-mincho/ipamp.ttf").Length + "/", text);
+			Assert.DoesNotContain("/Length1 " + new FileInfo(dejavu).Length + "/", text);
+		}
+
+		[Fact]
+		public void TextWrapsAndAlignsInsideItsRectangle()
+		{
+			StringFormat format = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Far };
+			byte[] bytes = Pdf(new PDF.Document(), vg =>
+			{
+				vg.DrawString("one two three four five", new Font("DejaVu Sans", 10), Brushes.Black, new RectangleF(20, 20, 80, 200), format);
+				vg.DrawString("日本語の文章を折り返す", new Font("IPAGothic", 10), Brushes.Black, new RectangleF(200, 20, 40, 200));
+			});
+			using (PdfDocument pdf = PdfDocument.Open(bytes))
+			{
+				var letters = pdf.GetPage(1).Letters.Where(l => l.Value != " ").ToList();
+				var latin = letters.Where(l => l.Value[0] < 128).GroupBy(l => Math.Round(l.StartBaseLine.Y)).ToList();
+				Assert.True(latin.Count >= 3);
+				// Right-aligned at 100 and bottom-aligned at 220 (PDF 75 and 235).
+				Assert.All(latin, line => Assert.InRange(line.Max(l => l.EndBaseLine.X), 72, 75.01));
+				Assert.InRange(latin.Min(l => l.Key), 235, 240);
+				var japanese = letters.Where(l => l.Value[0] >= 128).ToList();
+				Assert.True(japanese.Select(l => Math.Round(l.StartBaseLine.Y)).Distinct().Count() >= 3);
+				Assert.All(japanese, l => Assert.InRange(l.EndBaseLine.X, 150, 180.01));
+				Assert.Equal("日本語の文章を折り返す", string.Concat(japanese.Select(l => l.Value)));
+			}
+		}
 	}
 }

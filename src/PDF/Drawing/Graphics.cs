@@ -268,6 +268,7 @@ namespace JalvoRia.PDF.Drawing
 		/// </summary>
 		internal void Close()
 		{
+			this.ResetClip();
 			this.gfx.Dispose();
 		}
 

@@ -59,17 +59,19 @@ namespace JalvoRia.PDF.Fonts
 					return family;
 				}
 				bool mincho = family.IndexOf("明朝") >= 0 || family.IndexOf("mincho", StringComparison.OrdinalIgnoreCase) >= 0;
-				bool fixedPitch = (family.StartsWith("ＭＳ") || family.StartsWith("MS")) && family.IndexOfAny(new char[] { 'P', 'Ｐ' }) < 0;
+				bool gothic = family.IndexOf("ゴシック") >= 0 || family.IndexOf("gothic", StringComparison.OrdinalIgnoreCase) >= 0;
+				bool fixedPitch = (mincho || gothic) && (family.StartsWith("ＭＳ") || family.StartsWith("MS")) && family.IndexOfAny(new char[] { 'P', 'Ｐ' }) < 0;
 				List<string> names = new List<string>(mincho ? new string[] { "IPAPMincho", "IPAMincho" } : new string[] { "IPAPGothic", "IPAGothic" });
 				if (fixedPitch)
 				{
 					names.Reverse();
 				}
-				bool japanese = mincho || fixedPitch || family.StartsWith("HG") || family.Any(c => c >= '\u2E80');
+				bool japanese = mincho || gothic || family.StartsWith("HG") || family.Any(c => c >= '\u2E80');
 				names.Insert(japanese ? 2 : 0, "DejaVu Sans");
+				List<Face> installed = this.families.Values.Where(f => f.Count > 0).Select(f => f[0]).ToList();
 				List<Face> candidates = names.Where(n => this.families.ContainsKey(n.ToLowerInvariant())).Select(n => this.families[n.ToLowerInvariant()][0]).ToList();
-				Face found = candidates.Concat(this.families.Values.Select(f => f[0])).FirstOrDefault(f => CoversAll(f, text));
-				return (found ?? candidates.FirstOrDefault() ?? this.families.Values.First()[0]).Family;
+				Face found = candidates.Concat(installed).FirstOrDefault(f => CoversAll(f, text));
+				return (found ?? candidates.FirstOrDefault() ?? installed[0]).Family;
 			}
 		}
 
@@ -117,15 +119,18 @@ namespace JalvoRia.PDF.Fonts
 		/// </summary>
 		private Face Pick(string family, bool bold, bool italic)
 		{
-			List<Face> faces;
-			if (!this.Families.TryGetValue(family.ToLowerInvariant(), out faces) || faces.Count == 0)
+			lock (this.sync)
 			{
-				return null;
+				List<Face> faces;
+				if (!this.Families.TryGetValue(family.ToLowerInvariant(), out faces) || faces.Count == 0)
+				{
+					return null;
+				}
+				return faces.FirstOrDefault(f => f.Bold == bold && f.Italic == italic)
+					?? faces.FirstOrDefault(f => f.Bold == bold && !f.Italic)
+					?? faces.FirstOrDefault(f => !f.Bold && !f.Italic)
+					?? faces[0];
 			}
-			return faces.FirstOrDefault(f => f.Bold == bold && f.Italic == italic)
-				?? faces.FirstOrDefault(f => f.Bold == bold && !f.Italic)
-				?? faces.FirstOrDefault(f => !f.Bold && !f.Italic)
-				?? faces[0];
 		}
 
 		/// <summary>
