@@ -108,7 +108,7 @@ namespace JalvoRia.ExcelCreator.Tests
 				Assert.Equal(Color.Lime.ToArgb(), bitmap.GetPixel(15, 210).ToArgb());
 				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(45, 210).ToArgb());
 				Assert.Equal(Color.Lime.ToArgb(), bitmap.GetPixel(120, 140).ToArgb());
-				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(80, 100 - 10).ToArgb());
+				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(80, 90).ToArgb());
 				Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(120, 110).ToArgb());
 				bool text = false;
 				for (int x = 160; x < 300; x++)
