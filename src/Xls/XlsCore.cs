@@ -1,4 +1,6 @@
-using System;
+using System.IO;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 
 namespace JalvoRia.ExcelCreator.Xls
 {
@@ -7,12 +9,30 @@ namespace JalvoRia.ExcelCreator.Xls
 	/// </summary>
 	public class XlsCore
 	{
-		public XlsCore(string fileName) { throw new NotImplementedException(); }
+		/// <summary>the workbook, read into memory; Document reads it</summary>
+		internal IWorkbook Workbook;
+		/// <summary>the current sheet's index</summary>
+		internal int SheetIndex;
+
+		public XlsCore(string fileName)
+		{
+			using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				this.Workbook = new HSSFWorkbook(stream);
+			}
+		}
 
 		public string SheetName
 		{
-			get { throw new NotImplementedException(); }
-			set { throw new NotImplementedException(); }
+			get { return this.Workbook.GetSheetName(this.SheetIndex); }
+			set
+			{
+				int index = this.Workbook.GetSheetIndex(value);
+				if (index >= 0)
+				{
+					this.SheetIndex = index;
+				}
+			}
 		}
 	}
 }
