@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Formula;
+using NPOI.SS.Formula.Eval;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
@@ -247,7 +248,8 @@ namespace JalvoRia.ExcelCreator
 				this.overflows.Add(Tuple.Create(cd, text, attr));
 			}
 			// runs: the cell's font, or the fonts of its rich text; a colour of the format's section wins
-			FontInfo font = this.data.fontInfo[this.data.attrInfo[attr].ifnt];
+			FontInfo cellFont = this.data.fontInfo[this.data.attrInfo[attr].ifnt];
+			FontInfo font = cellFont;
 			int color = Format.GetFormatColor(Format.SplitSections(cd.fmt ?? "")[section]);
 			color = color > 0 && this.xlsx ? Tools.GetColorRGB(this.document.GetPalette(color).ToArgb() & 0xFFFFFF) : color;
 			IRichTextString rich = cell.CellType == CellType.String ? cell.RichStringCellValue : null;
@@ -258,7 +260,7 @@ namespace JalvoRia.ExcelCreator
 				int next = rich.GetIndexOfFormattingRun(i);
 				runs.Add(Tuple.Create(rich.String.Substring(start, next - start), font));
 				IFont runFont = rich is HSSFRichTextString ? this.workbook.GetFontAt(((HSSFRichTextString)rich).GetFontOfFormattingRun(i)) : ((XSSFRichTextString)rich).GetFontOfFormattingRun(i);
-				font = runFont == null ? font : ToFont(runFont);
+				font = runFont == null ? cellFont : ToFont(runFont);
 				start = next;
 			}
 			runs.Add(Tuple.Create(text.Substring(start + 1), font));
@@ -491,8 +493,10 @@ namespace JalvoRia.ExcelCreator
 				}
 				else
 				{
-					v.min = Number(c.Formula1);
-					v.max = Number(c.Formula2);
+					// an .xls constraint keeps plain numbers as values, not formulas
+					DVConstraint h = c as DVConstraint;
+					v.min = h != null && h.Formula1 == null && !double.IsNaN(h.Value1) ? h.Value1 : Number(c.Formula1);
+					v.max = h != null && h.Formula2 == null && !double.IsNaN(h.Value2) ? h.Value2 : Number(c.Formula2);
 				}
 				foreach (CellRangeAddress r in dv.Regions.CellRangeAddresses)
 				{
@@ -563,41 +567,87 @@ namespace JalvoRia.ExcelCreator
 		private void ReadConditionalFormats()
 		{
 			ISheetConditionalFormatting scf = this.sheet.SheetConditionalFormatting;
-			ConditionalFormattingEvaluator cfe = new ConditionalFormattingEvaluator(this.workbook, (IWorkbookEvaluatorProvider)this.evaluator);
+			WorkbookEvaluator we = ((IWorkbookEvaluatorProvider)this.evaluator).GetWorkbookEvaluator();
 			ConditionalFormatting[] result = new ConditionalFormatting[scf.NumConditionalFormattings];
 			for (int i = 0; i < result.Length; i++)
 			{
 				IConditionalFormatting cf = scf.GetConditionalFormattingAt(i);
 				result[i] = new ConditionalFormatting();
-				List<Point>[] fits = new List<Point>[cf.NumberOfRules];
-				for (int j = 0; j < fits.Length; j++)
+				for (int j = 0; j < cf.NumberOfRules; j++)
 				{
-					fits[j] = new List<Point>();
-					result[i].cfRules.Add(new ConditionalFormattingRule { dxf = Dxf(cf.GetRule(j)) });
-				}
-				foreach (CellRangeAddress r in cf.GetFormattingRanges())
-				{
-					for (int row = r.FirstRow; row <= Math.Min(r.LastRow, this.maxRow); row++)
+					IConditionalFormattingRule rule = cf.GetRule(j);
+					List<Point> fits = new List<Point>();
+					foreach (CellRangeAddress r in cf.GetFormattingRanges())
 					{
-						for (int col = r.FirstColumn; col <= Math.Min(r.LastColumn, this.maxCol); col++)
+						for (int row = r.FirstRow; row <= Math.Min(r.LastRow, this.maxRow); row++)
 						{
-							foreach (EvaluationConditionalFormatRule e in cfe.GetConditionalFormattingForCell(new CellReference(this.sheet.SheetName, row, col, false, false)))
+							for (int col = r.FirstColumn; col <= Math.Min(r.LastColumn, this.maxCol); col++)
 							{
-								ConditionType t = e.Rule.ConditionType;
-								if (e.FormattingIndex == i && t != ConditionType.ColorScale && t != ConditionType.DataBar && t != ConditionType.IconSet)
+								if (Matches(we, rule, r, row, col))
 								{
-									fits[e.RuleIndex].Add(new Point(col, row));
+									fits.Add(new Point(col, row));
 								}
 							}
 						}
 					}
-				}
-				for (int j = 0; j < fits.Length; j++)
-				{
-					result[i].cfRules[j].fitPosition = fits[j].ToArray();
+					result[i].cfRules.Add(new ConditionalFormattingRule { fitPosition = fits.ToArray(), dxf = Dxf(rule) });
 				}
 			}
 			this.data.conditionalFormattings = result;
+		}
+
+		/// <summary>
+		/// Whether a cell-value or formula rule holds at (col, row); the rule's formulas are
+		/// relative to the first cell of region.
+		/// </summary>
+		private bool Matches(WorkbookEvaluator we, IConditionalFormattingRule rule, CellRangeAddress region, int row, int col)
+		{
+			CellReference target = new CellReference(this.sheet.SheetName, row, col, false, false);
+			try
+			{
+				if (rule.ConditionType == ConditionType.Formula)
+				{
+					object truth = Value(we.Evaluate(rule.Formula1, target, region));
+					return truth is double && (double)truth != 0;
+				}
+				if (rule.ConditionType != ConditionType.CellValueIs)
+				{
+					return false;
+				}
+				object v = Value(we.Evaluate(new CellReference(row, col).FormatAsString(), target));
+				int? a = Compare(v, Value(we.Evaluate(rule.Formula1, target, region)));
+				int? b = rule.Formula2 == null ? null : Compare(v, Value(we.Evaluate(rule.Formula2, target, region)));
+				bool between = a >= 0 && b <= 0 || a <= 0 && b >= 0;
+				switch (rule.ComparisonOperation)
+				{
+					case ComparisonOperator.Between: return between;
+					case ComparisonOperator.NotBetween: return a.HasValue && b.HasValue && !between;
+					case ComparisonOperator.Equal: return a == 0;
+					case ComparisonOperator.NotEqual: return a.HasValue && a != 0;
+					case ComparisonOperator.GreaterThan: return a > 0;
+					case ComparisonOperator.LessThan: return a < 0;
+					case ComparisonOperator.GreaterThanOrEqual: return a >= 0;
+					case ComparisonOperator.LessThanOrEqual: return a <= 0;
+				}
+			}
+			catch
+			{
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// An evaluated value as a double (numbers, booleans, blank as 0) or a string; null for errors.
+		/// </summary>
+		private static object Value(ValueEval v)
+		{
+			v = v is RefEval ? ((RefEval)v).GetInnerValueEval(((RefEval)v).FirstSheetIndex) : v is AreaEval ? ((AreaEval)v).GetRelativeValue(0, 0) : v;
+			return v is NumberEval ? ((NumberEval)v).NumberValue : v is StringEval ? ((StringEval)v).StringValue : v is BoolEval ? (((BoolEval)v).BooleanValue ? 1.0 : 0.0) : v is BlankEval ? (object)0.0 : null;
+		}
+
+		private static int? Compare(object x, object y)
+		{
+			return x is double && y is double ? ((double)x).CompareTo((double)y) : x is string && y is string ? string.Compare((string)x, (string)y, true) : (int?)null;
 		}
 
 		/// <summary>
