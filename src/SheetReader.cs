@@ -158,7 +158,7 @@ namespace JalvoRia.ExcelCreator
 				CellData cd = o.Item1;
 				CellAttrInfo attr = d.attrInfo[o.Item3];
 				double width = 0;
-				foreach (char ch in o.Item2)
+				foreach (char ch in o.Item2.Substring(1))
 				{
 					width += (ch < 0x1100 || ch >= 0xFF61 && ch <= 0xFF9F ? 0.6 : 1.0) * d.fontInfo[attr.ifnt].fontPoint * 96 / 72;
 				}
@@ -312,6 +312,10 @@ namespace JalvoRia.ExcelCreator
 				case CellType.Numeric:
 					double v = value != null ? value.NumberValue : cell.NumericCellValue;
 					string text = Format.FormatString("\x0001", v, cd.fmt, cell.CellStyle.DataFormat, ref section, ref isDate, true);
+					if (isDate && this.workbook.IsDate1904())
+					{
+						text = Format.FormatString("\x0001", v + 1462, cd.fmt, cell.CellStyle.DataFormat, ref section, ref isDate, true);
+					}
 					cd.type = isDate ? 4 : v == Math.Floor(v) && Math.Abs(v) < 1e15 ? 2 : 3;
 					cd.sign = Math.Sign(v);
 					return text;
