@@ -15,6 +15,9 @@ namespace JalvoRia.ExcelCreator
 		private static readonly CultureInfo en = CultureInfo.InvariantCulture;
 		private static readonly string[] colorNames = { "black", "white", "red", "green", "blue", "yellow", "magenta", "cyan" };
 		/// <summary>Japanese eras: start date, name, letter</summary>
+		/// <summary>Japanese built-in formats 27-36 and 50-58</summary>
+		private static readonly string[] japanese = { "[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"", "[$-411]ggge\"年\"m\"月\"d\"日\"", "m/d/yy", "yyyy\"年\"m\"月\"d\"日\"", "h\"時\"mm\"分\"", "h\"時\"mm\"分\"ss\"秒\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ge.m.d",
+			"[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ggge\"年\"m\"月\"d\"日\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"" };
 		private static readonly string[] eras = { "20190501令和R", "19890108平成H", "19261225昭和S", "19120730大正T", "18680101明治M" };
 
 		/// <summary>
@@ -31,11 +34,7 @@ namespace JalvoRia.ExcelCreator
 			{
 				return "";
 			}
-			if (string.IsNullOrEmpty(formatCode))
-			{
-				formatCode = BuiltinFormats.GetBuiltinFormat((short)ifmt) ?? "General";
-			}
-			List<string> sections = SplitSections(formatCode);
+			List<string> sections = SplitSections(Code(formatCode, ifmt));
 			if (value[0] != '\x0001')
 			{
 				string text = value[0] == '\x0002' ? value.Substring(1) : value;
@@ -245,6 +244,20 @@ namespace JalvoRia.ExcelCreator
 				}
 			}
 			return best;
+		}
+
+		/// <summary>
+		/// formatCode, or when it is empty or a placeholder the built-in format ifmt, including
+		/// the Japanese date formats 27-36 and 50-58 that files leave out; General when unknown.
+		/// </summary>
+		internal static string Code(string formatCode, int ifmt)
+		{
+			if (!string.IsNullOrEmpty(formatCode) && !formatCode.StartsWith("reserved"))
+			{
+				return formatCode;
+			}
+			int j = ifmt >= 27 && ifmt <= 36 ? ifmt - 27 : ifmt >= 50 && ifmt <= 58 ? ifmt - 40 : -1;
+			return j >= 0 ? japanese[j] : BuiltinFormats.GetBuiltinFormat((short)ifmt) ?? "General";
 		}
 
 		/// <summary>

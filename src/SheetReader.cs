@@ -250,7 +250,7 @@ namespace JalvoRia.ExcelCreator
 			// runs: the cell's font, or the fonts of its rich text; a colour of the format's section wins
 			FontInfo cellFont = this.data.fontInfo[this.data.attrInfo[attr].ifnt];
 			FontInfo font = cellFont;
-			int color = Format.GetFormatColor(Format.SplitSections(cd.fmt ?? "")[section]);
+			int color = Format.GetFormatColor(Format.SplitSections(cd.fmt)[section]);
 			color = color > 0 && this.xlsx ? Tools.GetColorRGB(this.document.GetPalette(color).ToArgb() & 0xFFFFFF) : color;
 			IRichTextString rich = cell.CellType == CellType.String ? cell.RichStringCellValue : null;
 			List<Tuple<string, FontInfo>> runs = new List<Tuple<string, FontInfo>>();
@@ -291,7 +291,7 @@ namespace JalvoRia.ExcelCreator
 		{
 			CellType type = cell.CellType;
 			CellValue value = null;
-			cd.fmt = cell.CellStyle.GetDataFormatString();
+			cd.fmt = Format.Code(cell.CellStyle.GetDataFormatString(), cell.CellStyle.DataFormat);
 			if (type == CellType.Formula)
 			{
 				cd.formula = cell.CellFormula;

@@ -359,11 +359,12 @@ namespace JalvoRia.ExcelCreator.Tests
 			Assert.Equal("Mar 15, 23 Wednesday", num(45000, "mmm d, yy dddd"));
 			Assert.Equal("6:00:01 PM", num(45000.750009, "h:mm:ss AM/PM"));
 			Assert.Equal("36:28", num(1.52, "[h]:mm"));
-			Assert.Equal("令和5年3月15日", num(45000, "ggge\"年\"m\"月\"d\"日\""));
 			int t = -1;
 			bool date = false;
 			Assert.Equal("\x00013/15/23", Format.FormatString("\x0001", 45000, null, 14, ref t, ref date, true));
 			Assert.True(date);
+			// Japanese built-in formats are not spelt out in files
+			Assert.Equal("令和5年3月15日", Format.FormatString("\x0001", 45000, "reserved-0x1F", 58, ref t, ref date, false));
 			Assert.Equal("\x0002t:abc", Format.FormatString("\x0002abc", 0, "0;-0;0;\"t:\"@", 0, ref t, ref date, true));
 			Assert.Equal(3, t);
 			Assert.False(date);
