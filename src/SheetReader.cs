@@ -269,11 +269,12 @@ namespace JalvoRia.ExcelCreator
 			{
 				runs.Add(Tuple.Create("", font));
 			}
+			// the runs hold the displayed text without FormatString's marker
 			this.writer.Write(runs.Count);
 			for (int i = 0; i < runs.Count; i++)
 			{
 				FontInfo f = runs[i].Item2;
-				this.writer.Write((i == 0 ? text.Substring(0, 1) : "") + runs[i].Item1);
+				this.writer.Write(runs[i].Item1);
 				this.writer.Write(f.fontName ?? "");
 				this.writer.Write(f.fontPoint);
 				this.writer.Write(f.fontStyle);

@@ -109,19 +109,19 @@ namespace JalvoRia.ExcelCreator.Tests
 
 			int attr;
 			CellData a1 = Cell(v, 0, 0);
-			Assert.Equal("\x0002Long text that runs on", Runs(d, a1, out attr).Single().text);
+			Assert.Equal("Long text that runs on", Runs(d, a1, out attr).Single().text);
 			Assert.Equal(new Rectangle(0, 0, 1, 0), a1.end);
 			CellData c1 = Cell(v, 2, 0);
 			TextInfo number = Runs(d, c1, out attr).Single();
-			Assert.Equal("\x0001-1,234.50", number.text);
+			Assert.Equal("-1,234.50", number.text);
 			Assert.Equal(xlsx ? 0x0000FF : 10, number.fontColor);
 			Assert.Equal(3, c1.type);
 			Assert.Equal(-1, c1.sign);
 			Assert.Equal(4, Cell(v, 3, 0).type);
-			Assert.Equal("\x00012024/01/15", Runs(d, Cell(v, 3, 0), out attr)[0].text);
+			Assert.Equal("2024/01/15", Runs(d, Cell(v, 3, 0), out attr)[0].text);
 
 			TextInfo[] runs = Runs(d, Cell(v, 0, 1), out attr);
-			Assert.Equal(new[] { "\x0002Bold", " plain" }, runs.Select(r => r.text));
+			Assert.Equal(new[] { "Bold", " plain" }, runs.Select(r => r.text));
 			Assert.Equal(new[] { 1, 0 }, runs.Select(r => r.fontStyle));
 			CellData b2 = Cell(v, 1, 1);
 			Assert.Empty(Runs(d, b2, out attr));
@@ -133,7 +133,7 @@ namespace JalvoRia.ExcelCreator.Tests
 			Assert.Equal("C1*2", c2.formula);
 			Assert.True(c2.isValidFormula);
 			Assert.Equal(2, c2.type);
-			Assert.Equal("\x0001-2469", Runs(d, c2, out attr)[0].text);
+			Assert.Equal("-2469", Runs(d, c2, out attr)[0].text);
 
 			Assert.Equal(new[] { new Rectangle(0, 3, 1, 4) }, v.mergeRectArray);
 			Assert.Equal(new Rectangle(0, 3, 1, 4), Cell(v, 0, 3).start);
@@ -272,13 +272,13 @@ namespace JalvoRia.ExcelCreator.Tests
 			s.GetRow(0).GetCell(0).SetCellValue(5);
 			int attr;
 			Document d = Open(wb);
-			Assert.Equal("\x00012", Runs(d, Cell(d.ViewData[0], 1, 0), out attr)[0].text);
+			Assert.Equal("2", Runs(d, Cell(d.ViewData[0], 1, 0), out attr)[0].text);
 			d = Open(wb, o => o.ApplyFormula = true);
 			ViewData v = d.ViewData[0];
-			Assert.Equal("\x00016", Runs(d, Cell(v, 1, 0), out attr)[0].text);
+			Assert.Equal("6", Runs(d, Cell(v, 1, 0), out attr)[0].text);
 			Assert.True(Cell(v, 1, 0).isValidFormula);
 			Assert.Equal(5, Cell(v, 2, 0).type);
-			Assert.Equal("\x0002#DIV/0!", Runs(d, Cell(v, 2, 0), out attr)[0].text);
+			Assert.Equal("#DIV/0!", Runs(d, Cell(v, 2, 0), out attr)[0].text);
 			Assert.False(Cell(v, 2, 0).isValidFormula);
 			Assert.False(Cell(v, 3, 0).isValidFormula);
 		}
