@@ -50,6 +50,10 @@ namespace JalvoRia.ExcelCreator
 		/// </summary>
 		public HtmlCreator(string fileName)
         {
+            bool xls = string.Compare(Path.GetExtension(fileName), ".xls", true) == 0;
+            if (xls) { xlsCore = new XlsCore(fileName); } else { xlsxCore = new XlsxCore(fileName); }
+            document = new Document("HtmlCreator", StreamMode.ReadOnly);
+            document.ExcelFileType = xls ? ExcelFileType.Excel2003 : ExcelFileType.Excel2007;
         }
 
         /// <summary>
@@ -1730,7 +1734,7 @@ namespace JalvoRia.ExcelCreator
                                         {
                                             formattigs.fls = attr.fls;
                                             formattigs.icvBack = attr.icvBack;
-                                            formattigs.icvFore = attr.icvBack;
+                                            formattigs.icvFore = attr.icvFore;
                                         }
                                         else
                                         {
