@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Text.RegularExpressions;
 using JalvoRia.Html;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
+using NPOI.SS.Util;
+using NPOI.XSSF.UserModel;
 using Xunit;
 using BorderStyle = JalvoRia.Html.BorderStyle;
 using ValueType = JalvoRia.Html.ValueType;
@@ -11,6 +16,251 @@ namespace JalvoRia.ExcelCreator.Tests
 {
 	public class HtmlTests
 	{
+		/// <summary>
+		/// A workbook file built by NPOI: sheet "S1" (and "S2") with what fill adds.
+		/// </summary>
+		private static string Build(string ext, Action<IWorkbook, ISheet> fill)
+		{
+			IWorkbook book = ext == ".xls" ? (IWorkbook)new HSSFWorkbook() : new XSSFWorkbook();
+			ISheet sheet = book.CreateSheet("S1");
+			book.CreateSheet("S2").CreateRow(0).CreateCell(0).SetCellValue("other's");
+			fill(book, sheet);
+			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ext);
+			using (FileStream fs = File.Create(path))
+			{
+				book.Write(fs);
+			}
+			return path;
+		}
+
+		private static ICell Cell(ISheet sheet, int row, int col)
+		{
+			IRow r = sheet.GetRow(row) ?? sheet.CreateRow(row);
+			return r.GetCell(col) ?? r.CreateCell(col);
+		}
+
+		private static string Td(string html, string text)
+		{
+			return Regex.Match(html, "<td[^>]*>(<[^>]*>)*" + Regex.Escape(text)).Value;
+		}
+
+		[Theory]
+		[InlineData(".xlsx")]
+		[InlineData(".xls")]
+		public void GetHtmlShowsTheSheet(string ext)
+		{
+			string path = Build(ext, (book, sheet) =>
+			{
+				Cell(sheet, 0, 0).SetCellValue("Hello world");
+				Cell(sheet, 0, 1).SetCellValue(12.5);
+				Cell(sheet, 2, 0).SetCellValue("merged");
+				sheet.AddMergedRegion(new CellRangeAddress(2, 2, 0, 1));
+				ICellStyle style = book.CreateCellStyle();
+				style.FillForegroundColor = IndexedColors.Yellow.Index;
+				style.FillPattern = FillPattern.SolidForeground;
+				IFont font = book.CreateFont();
+				font.IsBold = true;
+				style.SetFont(font);
+				Cell(sheet, 1, 0).SetCellValue("yellow");
+				Cell(sheet, 1, 0).CellStyle = style;
+				ICellStyle pattern = book.CreateCellStyle();
+				pattern.FillPattern = FillPattern.ThinHorizontalBands;
+				pattern.FillForegroundColor = IndexedColors.Red.Index;
+				Cell(sheet, 1, 1).SetCellValue("striped");
+				Cell(sheet, 1, 1).CellStyle = pattern;
+				Cell(sheet, 3, 0).SetCellValue("link");
+				Cell(sheet, 3, 0).Hyperlink = book.GetCreationHelper().CreateHyperlink(HyperlinkType.Url);
+				Cell(sheet, 3, 0).Hyperlink.Address = "http://example.com/";
+				Cell(sheet, 3, 1).SetCellValue("script");
+				Cell(sheet, 3, 1).Hyperlink = book.GetCreationHelper().CreateHyperlink(HyperlinkType.Url);
+				Cell(sheet, 3, 1).Hyperlink.Address = "javascript:alert(1)";
+				using (Bitmap bmp = new Bitmap(4, 4))
+				using (MemoryStream ms = new MemoryStream())
+				{
+					bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+					IClientAnchor anchor = book.GetCreationHelper().CreateClientAnchor();
+					anchor.Col1 = 2; anchor.Row1 = 1; anchor.Col2 = 3; anchor.Row2 = 3;
+					sheet.CreateDrawingPatriarch().CreatePicture(anchor, book.AddPicture(ms.ToArray(), PictureType.PNG));
+				}
+			});
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				string html = creator.GetHtml("t");
+				Assert.Contains(">Hello&nbsp;world</td>", html);
+				Assert.Contains("text-align:right;", Td(html, "12.5"));
+				Assert.Contains("colspan=\"2\"", Td(html, "merged"));
+				Assert.Contains("background-color:#FFFF00;", Td(html, "yellow"));
+				Assert.Contains("font-weight:bold;", Td(html, "yellow"));
+				Assert.Matches("class=\"cellpattern11-[^\"]*\"", Td(html, "striped"));
+				Assert.Contains("background-image:url(\"data:image/bmp;base64,", html);
+				Assert.Contains("<a href=\"http://example.com/\" target=\"_blank\">link</a>", html);
+				Assert.Contains(">script</td>", html);
+				Assert.Contains("src=\"data:image/png;base64,", html);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
+		public void SaveAsWritesAWholePage()
+		{
+			string path = Build(".xlsx", (book, sheet) => Cell(sheet, 0, 0).SetCellValue("saved"));
+			string html = Path.ChangeExtension(path, ".html");
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				creator.HtmlTitle = "My title";
+				creator.AddHeader(new[] { "<meta name=\"x\" content=\"y\">" });
+				creator.ScriptPath = "js";
+				Assert.Equal(ErrorNo.NoProperPtr, creator.SaveAs((Stream)null));
+				Assert.Equal(ErrorNo.NoFileName, creator.SaveAs(""));
+				Assert.Equal(ErrorNo.Success, creator.SaveAs(html));
+			}
+			string page = File.ReadAllText(html);
+			Assert.StartsWith("<!DOCTYPE html>", page);
+			Assert.Contains("<title>My title</title>\n<meta name=\"x\" content=\"y\">\n", page);
+			Assert.Contains("src=\"js/tablecreator.js\"", page);
+			Assert.Contains(">saved</td>", page);
+			Assert.EndsWith("</table>\n</body>\n</html>\n", page);
+
+			using (HtmlCreator creator = new HtmlCreator(path))
+			using (MemoryStream ms = new MemoryStream())
+			{
+				creator.DocType = DocType.HTML4;
+				Assert.Equal(ErrorNo.Success, creator.SaveAs(ms));
+				Assert.StartsWith("<!DOCTYPE HTML PUBLIC", System.Text.Encoding.UTF8.GetString(ms.ToArray()).TrimStart('\uFEFF'));
+			}
+			File.Delete(path);
+			File.Delete(html);
+		}
+		[Fact]
+		public void GetHtmlArrayGivesPagesWithHeadersOrSheets()
+		{
+			string path = Build(".xls", (book, sheet) =>
+			{
+				sheet.SetColumnWidth(0, 50 * 256);
+				sheet.SetColumnWidth(1, 50 * 256);
+				Cell(sheet, 0, 0).SetCellValue("left");
+				Cell(sheet, 0, 1).SetCellValue("right");
+				sheet.Header.Center = "Report &P of &N";
+			});
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				List<string> pages = creator.GetHtmlArray("t");
+				Assert.Equal(3, pages.Count);
+				Assert.Contains("<table id=\"t_S0_P0_header\"", pages[0]);
+				Assert.Contains("Report&nbsp;1&nbsp;of&nbsp;2", pages[0]);
+				Assert.Contains("Report&nbsp;2&nbsp;of&nbsp;2", pages[1]);
+				Assert.Contains(">right</td>", pages[1]);
+				Assert.Contains("<table id=\"t_S1_P0\"", pages[2]);
+			}
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				List<string> sheets = creator.GetHtmlArray("t", 1, false);
+				Assert.Single(sheets);
+				Assert.Contains(">other&#39;s</td>", sheets[0]);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
+		public void GetHtmlPageStartsWithThePaperAttributes()
+		{
+			string path = Build(".xlsx", (book, sheet) =>
+			{
+				sheet.PrintSetup.PaperSize = (short)PaperSize.A4;
+				sheet.SetRowBreak(0);
+				Cell(sheet, 0, 0).SetCellValue("one");
+				Cell(sheet, 1, 0).SetCellValue("two");
+				sheet.Footer.Right = "&P/&N";
+			});
+			Document document = new Document("t", StreamMode.UseMemory);
+			document.ExcelFileType = ExcelFileType.Excel2007;
+			document.SetViewData(path);
+			document.Close();
+			View view = new View();
+			view.Document = document;
+			List<PageData> pages = null;
+			view.MakeItem(document.ViewData[0], 0, ref pages);
+			List<string> html = new HtmlCreator(view, document).GetHtmlPage(document.ViewData[0], "t", true, 3, 9);
+			Assert.Equal(2, html.Count);
+			Assert.Matches("^<!--AdvPaperAttribute:{\"Orientation\":0,\"PaperName\":.*297.*-->\n<style", html[0]);
+			Assert.DoesNotContain("AdvPaperAttribute", html[1]);
+			Assert.Contains(">two</td>", html[1]);
+			Assert.Contains("4/9", html[1]);
+			document.Dispose();
+			File.Delete(path);
+		}
+
+		[Fact]
+		public void GetDefaultHtmlDrawsTheEmptyGrid()
+		{
+			string html = new HtmlCreator().GetDefaultHtml(4, 3);
+			Assert.Contains("<colgroup><col style=\"width:30px\" /><col style=\"width:72px\" /><col style=\"width:72px\" /><col style=\"width:72px\" /></colgroup>", html);
+			Assert.Matches("<thead>\n<tr style=\"height:30px;\"><th [^>]*></th><th [^>]*>A</th><th [^>]*>B</th><th [^>]*>C</th></tr>\n</thead>", html);
+			Assert.Matches("<tr style=\"height:30px;\"><th [^>]*background-color:#DFE3E8;[^>]*>2</th><td></td><td></td><td></td></tr>", html);
+		}
+
+		[Theory]
+		[InlineData(".xlsx")]
+		[InlineData(".xls")]
+		public void EditModeMakesInputsAndValidationLists(string ext)
+		{
+			string path = Build(ext, (book, sheet) =>
+			{
+				ICellStyle open = book.CreateCellStyle();
+				open.IsLocked = false;
+				Cell(sheet, 0, 0).SetCellValue(7);
+				Cell(sheet, 0, 0).CellStyle = open;
+				Cell(sheet, 0, 1).SetCellValue("locked");
+				Cell(sheet, 1, 0).SetCellValue("No");
+				Cell(sheet, 1, 0).CellStyle = open;
+				Cell(sheet, 2, 0).SetCellFormula("A1*2");
+				IDataValidationHelper helper = sheet.GetDataValidationHelper();
+				sheet.AddValidationData(helper.CreateValidation(helper.CreateExplicitListConstraint(new[] { "Yes", "No" }), new CellRangeAddressList(1, 1, 0, 0)));
+				ISheetConditionalFormatting cf = sheet.SheetConditionalFormatting;
+				IConditionalFormattingRule rule = cf.CreateConditionalFormattingRule(ComparisonOperator.GreaterThan, "5");
+				rule.CreateFontFormatting().FontColorIndex = IndexedColors.Red.Index;
+				cf.AddConditionalFormatting(new[] { new CellRangeAddress(0, 0, 0, 0) }, rule);
+			});
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				creator.EditMode = 1;
+				string html = creator.GetHtml("t");
+				Assert.Matches("<td[^>]*color:#FF0000;[^>]*><input type=\"text\" value=\"7\" data-type=\"numeric\"", html);
+				Assert.Contains(">locked</td>", html);
+				Assert.Contains("<select data-type=\"list\" data-format=\";Yes;No\"><option>Yes</option><option selected=\"selected\">No</option></select>", html);
+				Assert.Matches("value=\"14\" data-type=\"numeric\"[^>]* data-formula=\"A1\\*2\"", html);
+			}
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				creator.EditMode = 99;
+				creator.RefSheets = new[] { "S1", "S2" };
+				string html = creator.GetHtml("t");
+				Assert.Contains("value=\"locked\" data-type=\"text\"", html);
+				Assert.Contains("refSheets[\"S2\"] = [[\"other\\u0027s\"]];", html);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
+		public void GetPatternDrawsForeAndBackColours()
+		{
+			View view = new View();
+			view.Document = new Document("t", StreamMode.UseMemory);
+			view.Document.ExcelFileType = ExcelFileType.Excel2007;
+			Assert.Null(view.GetPattern(1, 0xFF, 0));
+			using (Bitmap bmp = view.GetPattern(13, 0x0000FF, 0xFF0000))
+			{
+				Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(1, 1).ToArgb());
+				Assert.Equal(Color.Blue.ToArgb(), bmp.GetPixel(1, 0).ToArgb());
+			}
+			view.Document.ExcelFileType = ExcelFileType.Excel2003;
+			using (Bitmap bmp = view.GetPattern(2, 10, 9))
+			{
+				Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
+				Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(1, 0).ToArgb());
+			}
+		}
+
 		[Fact]
 		public void TableMergesAndThrowsOnOverlap()
 		{
