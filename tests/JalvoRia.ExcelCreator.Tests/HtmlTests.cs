@@ -146,7 +146,7 @@ namespace JalvoRia.ExcelCreator.Tests
 			{
 				List<string> pages = creator.GetHtmlArray("t");
 				Assert.Equal(3, pages.Count);
-				Assert.Contains("<table id=\"t_S0_P0_header\"", pages[0]);
+				Assert.Contains("<table id=\"t_S0_header\"", pages[0]);
 				Assert.Contains("Report&nbsp;1&nbsp;of&nbsp;2", pages[0]);
 				Assert.Contains("Report&nbsp;2&nbsp;of&nbsp;2", pages[1]);
 				Assert.Contains(">right</td>", pages[1]);
@@ -224,6 +224,7 @@ namespace JalvoRia.ExcelCreator.Tests
 			using (HtmlCreator creator = new HtmlCreator(path))
 			{
 				creator.EditMode = 1;
+				creator.ReCalcValue = true;
 				string html = creator.GetHtml("t");
 				Assert.Matches("<td[^>]*color:#FF0000;[^>]*><input type=\"text\" value=\"7\" data-type=\"numeric\"", html);
 				Assert.Contains(">locked</td>", html);
