@@ -51,7 +51,8 @@ namespace JalvoRia.ExcelCreator
 		public HtmlCreator(string fileName)
         {
             bool xls = string.Compare(Path.GetExtension(fileName), ".xls", true) == 0;
-            if (xls) { xlsCore = new XlsCore(fileName); } else { xlsxCore = new XlsxCore(fileName); }
+            xlsCore = xls ? new XlsCore(fileName) : null;
+            xlsxCore = xls ? null : new XlsxCore(fileName);
             document = new Document("HtmlCreator", StreamMode.ReadOnly);
             document.ExcelFileType = xls ? ExcelFileType.Excel2003 : ExcelFileType.Excel2007;
         }

@@ -93,8 +93,15 @@ namespace JalvoRia.Html
 			return style == BorderStyle.None ? "none" : width + " " + style.ToString().ToLower() + " " + color;
 		}
 
-		public void SetColWidth(SelectMethod method, TableZone zone, int index, int x, int y, string width) { Set(method, x, y, "@width", width); }
-		public void SetRowHeight(SelectMethod method, TableZone zone, int index, int x, int y, string height) { Set(method, x, y, "@height", height); }
+		public void SetColWidth(SelectMethod method, TableZone zone, int index, int x, int y, string width)
+		{
+			Set(method, x, y, "@width", width);
+		}
+
+		public void SetRowHeight(SelectMethod method, TableZone zone, int index, int x, int y, string height)
+		{
+			Set(method, x, y, "@height", height);
+		}
 
 		public void SetBorder(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style)
 		{
@@ -104,14 +111,45 @@ namespace JalvoRia.Html
 			}
 		}
 
-		public void SetBorderTop(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style) { Set(method, x, y, "border-top", Border(width, color, style)); }
-		public void SetBorderBottom(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style) { Set(method, x, y, "border-bottom", Border(width, color, style)); }
-		public void SetBorderLeft(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style) { Set(method, x, y, "border-left", Border(width, color, style)); }
-		public void SetBorderRight(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style) { Set(method, x, y, "border-right", Border(width, color, style)); }
-		public void DeleteBorderTop(SelectMethod method, TableZone zone, int index, int x, int y) { Delete(method, x, y, "border-top"); }
-		public void DeleteBorderBottom(SelectMethod method, TableZone zone, int index, int x, int y) { Delete(method, x, y, "border-bottom"); }
-		public void DeleteBorderLeft(SelectMethod method, TableZone zone, int index, int x, int y) { Delete(method, x, y, "border-left"); }
-		public void DeleteBorderRight(SelectMethod method, TableZone zone, int index, int x, int y) { Delete(method, x, y, "border-right"); }
+		public void SetBorderTop(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style)
+		{
+			Set(method, x, y, "border-top", Border(width, color, style));
+		}
+
+		public void SetBorderBottom(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style)
+		{
+			Set(method, x, y, "border-bottom", Border(width, color, style));
+		}
+
+		public void SetBorderLeft(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style)
+		{
+			Set(method, x, y, "border-left", Border(width, color, style));
+		}
+
+		public void SetBorderRight(SelectMethod method, TableZone zone, int index, int x, int y, string width, string color, BorderStyle style)
+		{
+			Set(method, x, y, "border-right", Border(width, color, style));
+		}
+
+		public void DeleteBorderTop(SelectMethod method, TableZone zone, int index, int x, int y)
+		{
+			Delete(method, x, y, "border-top");
+		}
+
+		public void DeleteBorderBottom(SelectMethod method, TableZone zone, int index, int x, int y)
+		{
+			Delete(method, x, y, "border-bottom");
+		}
+
+		public void DeleteBorderLeft(SelectMethod method, TableZone zone, int index, int x, int y)
+		{
+			Delete(method, x, y, "border-left");
+		}
+
+		public void DeleteBorderRight(SelectMethod method, TableZone zone, int index, int x, int y)
+		{
+			Delete(method, x, y, "border-right");
+		}
 
 		/// <summary>
 		/// lineHeight and family may be null to leave them unset.
@@ -132,21 +170,42 @@ namespace JalvoRia.Html
 			}
 		}
 
-		public void SetColor(SelectMethod method, TableZone zone, int index, int x, int y, string color) { Set(method, x, y, "color", color); }
-		public void SetBackGroundColor(SelectMethod method, TableZone zone, int index, int x, int y, string color) { Set(method, x, y, "background-color", color); }
+		public void SetColor(SelectMethod method, TableZone zone, int index, int x, int y, string color)
+		{
+			Set(method, x, y, "color", color);
+		}
+
+		public void SetBackGroundColor(SelectMethod method, TableZone zone, int index, int x, int y, string color)
+		{
+			Set(method, x, y, "background-color", color);
+		}
 
 		/// <summary>
 		/// Removes the background colour set on the selection, whatever colour it was; color is not
 		/// needed.
 		/// </summary>
-		public void DeleteBackGroundColor(SelectMethod method, TableZone zone, int index, int x, int y, string color) { Delete(method, x, y, "background-color"); }
-		public void SetTextAlign(SelectMethod method, TableZone zone, int index, int x, int y, TextAlign align) { Set(method, x, y, "text-align", align.ToString().ToLower()); }
-		public void SetVerticalAlign(SelectMethod method, TableZone zone, int index, int x, int y, VerticalAlign align) { Set(method, x, y, "vertical-align", align.ToString().ToLower()); }
+		public void DeleteBackGroundColor(SelectMethod method, TableZone zone, int index, int x, int y, string color)
+		{
+			Delete(method, x, y, "background-color");
+		}
+
+		public void SetTextAlign(SelectMethod method, TableZone zone, int index, int x, int y, TextAlign align)
+		{
+			Set(method, x, y, "text-align", align.ToString().ToLower());
+		}
+
+		public void SetVerticalAlign(SelectMethod method, TableZone zone, int index, int x, int y, VerticalAlign align)
+		{
+			Set(method, x, y, "vertical-align", align.ToString().ToLower());
+		}
 
 		/// <summary>
 		/// value is HTML (already encoded by the caller).
 		/// </summary>
-		public void SetCellValue(SelectMethod method, TableZone zone, int index, int x, int y, string value) { Set(method, x, y, "@value", value); }
+		public void SetCellValue(SelectMethod method, TableZone zone, int index, int x, int y, string value)
+		{
+			Set(method, x, y, "@value", value);
+		}
 
 		/// <summary>
 		/// Any CSS property. With SelectMethod.All it styles the table element itself (its margin).
@@ -188,7 +247,10 @@ namespace JalvoRia.Html
 		/// <summary>
 		/// A type other than None makes the cell an input cell.
 		/// </summary>
-		public void SetValueType(SelectMethod method, TableZone zone, int index, int x, int y, ValueType valueType) { Set(method, x, y, "@type", valueType.ToString()); }
+		public void SetValueType(SelectMethod method, TableZone zone, int index, int x, int y, ValueType valueType)
+		{
+			Set(method, x, y, "@type", valueType.ToString());
+		}
 
 		/// <summary>
 		/// Where the selection has valueType (set on it or taken from a wider level), it becomes
@@ -207,9 +269,20 @@ namespace JalvoRia.Html
 		/// <summary>
 		/// The format of an input cell: a number format, a date format, or a list's ';'-separated items.
 		/// </summary>
-		public void SetFormat(SelectMethod method, TableZone zone, int index, int x, int y, string format) { Set(method, x, y, "@format", format); }
-		public void SetFormula(SelectMethod method, TableZone zone, int index, int x, int y, string formula) { Set(method, x, y, "@formula", formula); }
-		public void SetVerify(SelectMethod method, TableZone zone, int index, int x, int y, string verify) { Set(method, x, y, "@verify", verify); }
+		public void SetFormat(SelectMethod method, TableZone zone, int index, int x, int y, string format)
+		{
+			Set(method, x, y, "@format", format);
+		}
+
+		public void SetFormula(SelectMethod method, TableZone zone, int index, int x, int y, string formula)
+		{
+			Set(method, x, y, "@formula", formula);
+		}
+
+		public void SetVerify(SelectMethod method, TableZone zone, int index, int x, int y, string verify)
+		{
+			Set(method, x, y, "@verify", verify);
+		}
 
 		/// <summary>
 		/// Merges width by height cells from (x, y) into one; a range overlapping an earlier one
