@@ -50,6 +50,11 @@ namespace JalvoRia.ExcelCreator
 		/// </summary>
 		public HtmlCreator(string fileName)
         {
+            bool xls = string.Compare(Path.GetExtension(fileName), ".xls", true) == 0;
+            xlsCore = xls ? new XlsCore(fileName) : null;
+            xlsxCore = xls ? null : new XlsxCore(fileName);
+            document = new Document("HtmlCreator", StreamMode.ReadOnly);
+            document.ExcelFileType = xls ? ExcelFileType.Excel2003 : ExcelFileType.Excel2007;
         }
 
         /// <summary>
@@ -1730,7 +1735,7 @@ namespace JalvoRia.ExcelCreator
                                         {
                                             formattigs.fls = attr.fls;
                                             formattigs.icvBack = attr.icvBack;
-                                            formattigs.icvFore = attr.icvBack;
+                                            formattigs.icvFore = attr.icvFore;
                                         }
                                         else
                                         {
