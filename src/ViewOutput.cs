@@ -327,15 +327,6 @@ namespace JalvoRia.ExcelCreator
 			return to < from ? -sum : sum;
 		}
 
-		private Color GetColor(int color)
-		{
-			if (this.document.ExcelFileType == ExcelFileType.Excel2003)
-			{
-				return this.document.GetPalette(color);
-			}
-			return Color.FromArgb(Tools.GetColorRGB(color) | unchecked((int)0xFF000000));
-		}
-
 		/// <summary>
 		/// A solid brush of icvBack for fill 1, else the GetPattern bitmap tiled at
 		/// PdfPatternQuality dots per inch (96 when 0).
