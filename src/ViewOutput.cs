@@ -177,8 +177,8 @@ namespace JalvoRia.ExcelCreator
 			{
 				RectangleF head = new RectangleF(left, (float)(vd.marginHeader * this.dpiY), width, 0);
 				RectangleF foot = new RectangleF(left, ph - (float)(vd.marginFooter * this.dpiY), width, 0);
-				this.DrawText(vg, vd, Format.FormatHeaderFooterString(vd.headerString, s, pageNo, pageCount, vd.sheetName), def, head, s, 0, false, true);
-				this.DrawText(vg, vd, Format.FormatHeaderFooterString(vd.footerString, s, pageNo, pageCount, vd.sheetName), def, foot, s, 2, false, true);
+				this.DrawText(vg, vd, Format.FormatHeaderFooterString(vd.headerString, s, pageNo, pageCount, vd.sheetName), def, head, s, 0, false, true, false);
+				this.DrawText(vg, vd, Format.FormatHeaderFooterString(vd.footerString, s, pageNo, pageCount, vd.sheetName), def, foot, s, 2, false, true, false);
 			}
 			foreach (IDisposable d in this.outTrash)
 			{
@@ -266,7 +266,7 @@ namespace JalvoRia.ExcelCreator
 				int v = c.attr.alcV == (int)AlignmentStyle.Top || c.attr.alcV == (int)AlignmentStyle.Justify ? 0
 					: c.attr.alcV == (int)AlignmentStyle.Bottom ? 2 : 1;
 				RectangleF box = RectangleF.Inflate(c.rect, -2 * kx, -1 * ky);
-				this.DrawText(vg, vd, c.runs, vd.fontInfo[c.attr.ifnt], box, h, v, wrap, false);
+				this.DrawText(vg, vd, c.runs, vd.fontInfo[c.attr.ifnt], box, h, v, wrap, false, c.data.type >= 2 && c.data.type <= 4);
 				vg.SetClip(area);
 			}
 			foreach (OutCell c in cells)
@@ -432,10 +432,11 @@ namespace JalvoRia.ExcelCreator
 		/// <summary>
 		/// Lays the runs out in lines, broken at line feeds and, when wrap is set, between words to
 		/// fit box, and draws them aligned in box: h 0 left, 1 centre, 2 right; v 0 top, 1 middle,
-		/// 2 bottom. A run without font name and size takes cellFont; palette reads the colours as
-		/// palette indexes whatever the file type (header and footer).
+		/// 2 bottom. A run without font name or size takes font's; palette reads the colours as
+		/// palette indexes whatever the file type (header and footer); a number too wide for box
+		/// shows as '#' signs.
 		/// </summary>
-		private void DrawText(ViewGraphics vg, ViewData vd, TextInfo[] runs, FontInfo cellFont, RectangleF box, int h, int v, bool wrap, bool palette)
+		private void DrawText(ViewGraphics vg, ViewData vd, TextInfo[] runs, FontInfo font, RectangleF box, int h, int v, bool wrap, bool palette, bool number)
 		{
 			if (runs == null)
 			{
@@ -449,10 +450,9 @@ namespace JalvoRia.ExcelCreator
 				{
 					continue;
 				}
-				FontInfo f = run.fontName == null && run.fontPoint == 0 ? cellFont : run;
-				double point = (f.fontPoint > 0 ? f.fontPoint : cellFont.fontPoint > 0 ? cellFont.fontPoint : vd.defFontPoint) * vd.scale / 100;
-				Font font = this.GetFont(f.fontName ?? cellFont.fontName ?? vd.defFontName, (float)(point * this.dpiY / 72), f.fontStyle);
-				Color color = palette ? this.document.GetPalette(f.fontColor) : this.GetColor(f.fontColor);
+				double point = (run.fontPoint > 0 ? run.fontPoint : font.fontPoint > 0 ? font.fontPoint : vd.defFontPoint) * vd.scale / 100;
+				Font face = this.GetFont(string.IsNullOrEmpty(run.fontName) ? font.fontName ?? vd.defFontName : run.fontName, (float)(point * this.dpiY / 72), run.fontStyle);
+				Color color = palette ? this.document.GetPalette(run.fontColor) : this.GetColor(run.fontColor);
 				string text = run.text.Replace("\r\n", "\n");
 				foreach (char marker in "\x0001\x0002\x0003\x0004\x000B")
 				{
@@ -469,24 +469,30 @@ namespace JalvoRia.ExcelCreator
 					}
 					string word = text.Substring(start, i - start + (end ? 0 : 1));
 					start = i + 1;
-					float w = this.outMeasure.MeasureString(word, font, PointF.Empty, this.outFormat).Width;
-					if (line == null || (wrap && line.pieces.Count > 0 && line.width + this.outMeasure.MeasureString(word.TrimEnd(), font, PointF.Empty, this.outFormat).Width > box.Width))
+					if (line == null || (wrap && line.pieces.Count > 0 && line.width + this.Measure(vg, word.TrimEnd(), face) > box.Width))
 					{
 						lines.Add(line = new OutLine());
 					}
 					if (word.Length > 0)
 					{
-						line.pieces.Add(new OutPiece { text = word, font = font, color = color, underline = f.fontULine != 0, strike = (f.fontStyle & 4) != 0, x = line.width });
-						line.width += w;
+						line.pieces.Add(new OutPiece { text = word, font = face, color = color, underline = run.fontULine != 0, strike = (run.fontStyle & 4) != 0, x = line.width });
+						line.width += this.Measure(vg, word, face);
 					}
-					FontFamily ff = font.FontFamily;
-					line.ascent = Math.Max(line.ascent, font.Size * ff.GetCellAscent(font.Style) / ff.GetEmHeight(font.Style));
-					line.height = Math.Max(line.height, font.Size * ff.GetLineSpacing(font.Style) / ff.GetEmHeight(font.Style));
+					FontFamily ff = face.FontFamily;
+					line.ascent = Math.Max(line.ascent, face.Size * ff.GetCellAscent(face.Style) / ff.GetEmHeight(face.Style));
+					line.height = Math.Max(line.height, face.Size * ff.GetLineSpacing(face.Style) / ff.GetEmHeight(face.Style));
 					if (i < text.Length && text[i] == '\n')
 					{
 						lines.Add(line = new OutLine());
 					}
 				}
+			}
+			if (number && lines.Count == 1 && line.pieces.Count > 0 && line.width > box.Width)
+			{
+				OutPiece p = line.pieces[0];
+				p.text = new string('#', Math.Max(1, (int)(box.Width / this.Measure(vg, "#", p.font))));
+				line.width = this.Measure(vg, p.text, p.font);
+				line.pieces = new List<OutPiece> { p };
 			}
 			float total = 0;
 			foreach (OutLine l in lines)
@@ -508,7 +514,7 @@ namespace JalvoRia.ExcelCreator
 					}
 					if (p.underline || p.strike)
 					{
-						float w = this.outMeasure.MeasureString(p.text.TrimEnd(), p.font, PointF.Empty, this.outFormat).Width;
+						float w = this.Measure(vg, p.text.TrimEnd(), p.font);
 						using (Pen pen = new Pen(p.color, Math.Max(1, p.font.Size / 15)))
 						{
 							if (p.underline)
@@ -524,6 +530,18 @@ namespace JalvoRia.ExcelCreator
 				}
 				y += l.height;
 			}
+		}
+
+		/// <summary>
+		/// The width of text as vg draws it: in Pdf mode by the PDF's own fonts.
+		/// </summary>
+		private float Measure(ViewGraphics vg, string text, Font font)
+		{
+			if (vg.GraphicsMode == GraphicsMode.Pdf)
+			{
+				return vg.GetTextSize(text, font);
+			}
+			return this.outMeasure.MeasureString(text, font, PointF.Empty, this.outFormat).Width;
 		}
 
 		/// <summary>

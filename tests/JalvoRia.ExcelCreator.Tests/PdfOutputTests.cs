@@ -202,7 +202,7 @@ namespace JalvoRia.ExcelCreator.Tests
 			using (PdfCreator creator = new PdfCreator(path))
 			{
 				creator.PdfQuality = 96;
-				creator.CanvasImages = new List<CanvasImage> { new CanvasImage { imageType = JalvoRia.ExcelCreator.Type.Png, imageBinary = png.ToArray(), x = 3, y = 2, width = 40, height = 40 } };
+				creator.CanvasImages = new List<CanvasImage> { new CanvasImage { imageType = JalvoRia.ExcelCreator.Type.Png, imageBinary = png.ToArray(), x = 1, y = 2, width = 40, height = 40 } };
 				creator.View.ImagePageSaved += (s, e) =>
 				{
 					pages.Add(e.PageNumber);
@@ -213,8 +213,8 @@ namespace JalvoRia.ExcelCreator.Tests
 					{
 						// B1 starts after the left margin (0.7 in) and column A (64 px).
 						fill = image.GetPixel(67 + 64 + 20, 72 + 10);
-						// D3 is at three columns and two rows in, 20 px further on.
-						canvas = image.GetPixel(67 + 3 * 64 + 20, 72 + 2 * 20 + 20);
+						// The picture at B3, two rows further down.
+						canvas = image.GetPixel(67 + 64 + 20, 72 + 2 * 20 + 20);
 					}
 				};
 				Assert.Equal(ErrorNo.SUCCESS, creator.SaveImage());
