@@ -59,6 +59,11 @@ namespace JalvoRia.ExcelCreator
 			pdf.IsRegacyFontStyle = this.document.PdfIsRegacyFontStyle;
 
 			List<PageData> list = this.pages.FindAll(p => p.sheetIndex < sheetCount);
+			if (list.Count == 0)
+			{
+				// Nothing to print, and a PDF needs a page.
+				return ErrorNo.OUTSIDE_PRINT_AREA;
+			}
 			using (Bitmap one = new Bitmap(1, 1))
 			using (Graphics g = this.BeginOutput(one))
 			{
@@ -157,15 +162,15 @@ namespace JalvoRia.ExcelCreator
 			float th = titleRows ? Span(vd.cellHeight, tr.X, tr.Y + 1) * this.dpiY / 96f : 0;
 			if (titleRows && titleCols)
 			{
-				this.DrawBlock(vg, vd, page.sheetIndex, new Rectangle(tc.X, tr.X, tc.Y, tr.Y), x0, y0);
+				this.DrawBlock(vg, vd, -1, new Rectangle(tc.X, tr.X, tc.Y, tr.Y), x0, y0);
 			}
 			if (titleRows)
 			{
-				this.DrawBlock(vg, vd, page.sheetIndex, new Rectangle(pr.X, tr.X, pr.Width, tr.Y), x0 + tw, y0);
+				this.DrawBlock(vg, vd, -1, new Rectangle(pr.X, tr.X, pr.Width, tr.Y), x0 + tw, y0);
 			}
 			if (titleCols)
 			{
-				this.DrawBlock(vg, vd, page.sheetIndex, new Rectangle(tc.X, pr.Y, tc.Y, pr.Height), x0, y0 + th);
+				this.DrawBlock(vg, vd, -1, new Rectangle(tc.X, pr.Y, tc.Y, pr.Height), x0, y0 + th);
 			}
 			this.DrawBlock(vg, vd, page.sheetIndex, pr, x0 + tw, y0 + th);
 
@@ -202,7 +207,8 @@ namespace JalvoRia.ExcelCreator
 
 		/// <summary>
 		/// Draws the cells of range (columns X..Width, rows Y..Height) with its top-left corner at
-		/// (ox, oy), clipped to it: fills, text, borders, then pictures.
+		/// (ox, oy), clipped to it: fills, text, borders, then the pictures of sheet (none for -1:
+		/// as in Excel, print titles repeat cells only).
 		/// </summary>
 		private void DrawBlock(ViewGraphics vg, ViewData vd, int sheet, Rectangle range, float ox, float oy)
 		{
@@ -280,6 +286,10 @@ namespace JalvoRia.ExcelCreator
 
 			// Anchored pictures: .xls offsets are 1/1024 of the column and 1/256 of the row,
 			// .xlsx offsets pixels at 96 dpi before the print scale.
+			if (sheet < 0)
+			{
+				return;
+			}
 			float scale = vd.scale / 100f;
 			foreach (ShapeInfo si in vd.shapeInfo)
 			{

@@ -259,6 +259,13 @@ namespace JalvoRia.ExcelCreator.Tests
 				Assert.Equal(ErrorNo.NoProperPtr, creator.SaveAs(new MemoryStream(new byte[0], false)));
 				Assert.False(creator.IsPdfSaved);
 			}
+			// An empty sheet has nothing to print, and a PDF cannot be saved without a page.
+			XSSFWorkbook empty = new XSSFWorkbook();
+			AddSheet(empty, "Empty");
+			using (PdfCreator creator = new PdfCreator(this.Write(empty, "empty.xlsx")))
+			{
+				Assert.Equal(ErrorNo.OUTSIDE_PRINT_AREA, creator.SaveAs(new MemoryStream()));
+			}
 		}
 	}
 }
