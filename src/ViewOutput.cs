@@ -22,7 +22,7 @@ namespace JalvoRia.ExcelCreator
 
 		public bool IsPdfSaved { get; private set; }
 
-		/// <summary>measures text; a 1x1 bitmap's graphics, so widths are the same in every mode</summary>
+		/// <summary>measures text in Graphics mode; a 1x1 bitmap's graphics, so widths do not depend on the page</summary>
 		private Graphics outMeasure;
 
 		/// <summary>fonts and pattern brushes of the page being drawn, freed after it</summary>
@@ -154,9 +154,8 @@ namespace JalvoRia.ExcelCreator
 		{
 			ViewData vd = this.document.ViewData[page.sheetIndex];
 			Rectangle pr = vd.pageRect[page.pageIndex];
-			Point tr = vd.printTitleRows, tc = vd.printTitleColumns;
-			bool titleRows = this.document.ApplyPrintTitle && tr.X >= 0 && pr.Y > tr.Y;
-			bool titleCols = this.document.ApplyPrintTitle && tc.X >= 0 && pr.X > tc.Y;
+			Point tr = this.PrintTitle(vd.printTitleRows), tc = this.PrintTitle(vd.printTitleColumns);
+			bool titleRows = RepeatsTitle(tr, pr.Y), titleCols = RepeatsTitle(tc, pr.X);
 			float x0 = (float)(vd.marginLeft * this.dpiX), y0 = (float)(vd.marginTop * this.dpiY);
 			float tw = titleCols ? Span(vd.cellWidth, tc.X, tc.Y + 1) * this.dpiX / 96f : 0;
 			float th = titleRows ? Span(vd.cellHeight, tr.X, tr.Y + 1) * this.dpiY / 96f : 0;
@@ -284,12 +283,12 @@ namespace JalvoRia.ExcelCreator
 				this.DrawBorder(vg, c.attr.dgRight, c.attr.icvRight, r.Right, r.Top, r.Right, r.Bottom);
 			}
 
-			// Anchored pictures: .xls offsets are 1/1024 of the column and 1/256 of the row,
-			// .xlsx offsets pixels at 96 dpi before the print scale.
 			if (sheet < 0)
 			{
 				return;
 			}
+			// Anchored pictures: .xls offsets are 1/1024 of the column and 1/256 of the row,
+			// .xlsx offsets pixels at 96 dpi before the print scale.
 			float scale = vd.scale / 100f;
 			foreach (ShapeInfo si in vd.shapeInfo)
 			{
