@@ -45,9 +45,18 @@ namespace JalvoRia.PDF.Fonts
 		}
 
 		/// <summary>
+		/// Installed faces with the same widths as common Windows families.
+		/// </summary>
+		private static readonly Dictionary<string, string> MetricAliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "Arial", "Liberation Sans" }, { "Times New Roman", "Liberation Serif" }, { "Courier New", "Liberation Mono" },
+			{ "Calibri", "Carlito" }
+		};
+
+		/// <summary>
 		/// The family if it is installed and has every glyph of text; else an installed family
-		/// that has them: Japanese faces first for a Japanese family name, DejaVu Sans first
-		/// otherwise, any installed face at last.
+		/// that has them: a face of the same widths first, Japanese faces first for a Japanese family
+		/// name, DejaVu Sans first otherwise, any installed face at last.
 		/// </summary>
 		public string Choose(string family, string text)
 		{
@@ -68,6 +77,11 @@ namespace JalvoRia.PDF.Fonts
 				}
 				bool japanese = mincho || gothic || family.StartsWith("HG") || family.Any(c => c >= '\u2E80');
 				names.Insert(japanese ? 2 : 0, "DejaVu Sans");
+				string metric;
+				if (MetricAliases.TryGetValue(family, out metric))
+				{
+					names.Insert(0, metric);
+				}
 				List<Face> installed = this.families.Values.Where(f => f.Count > 0).Select(f => f[0]).ToList();
 				List<Face> candidates = names.Where(n => this.families.ContainsKey(n.ToLowerInvariant())).Select(n => this.families[n.ToLowerInvariant()][0]).ToList();
 				Face found = candidates.Concat(installed).FirstOrDefault(f => CoversAll(f, text));
