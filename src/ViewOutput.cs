@@ -297,7 +297,11 @@ namespace JalvoRia.ExcelCreator
 				RectangleF dest = this.document.ExcelFileType == ExcelFileType.Excel2003
 					? RectangleF.FromLTRB(p0.X + p0.Width * o.X / 1024f, p0.Y + p0.Height * o.Y / 256f, p1.X + p1.Width * o.Width / 1024f, p1.Y + p1.Height * o.Height / 256f)
 					: RectangleF.FromLTRB(p0.X + o.X * scale * kx, p0.Y + o.Y * scale * ky, p1.X + o.Width * scale * kx, p1.Y + o.Height * scale * ky);
-				DrawPicture(vg, area, si.image, dest);
+				// an anchored picture's format is read from its first bytes
+				byte[] image = si.image ?? new byte[0];
+				Type type = image.Length == 0 ? Type.Wmf : image[0] == 0x89 ? Type.Png : image[0] == 0xFF ? Type.Jpeg : image[0] == 'G' ? Type.Gif : image[0] == 'B' ? Type.Bmp
+					: image.Length > 44 && image[41] == 'E' && image[42] == 'M' && image[43] == 'F' ? Type.Emf : Type.Wmf;
+				DrawPicture(vg, area, image, type, dest);
 			}
 			if (this.CanvasImages != null)
 			{
@@ -306,20 +310,18 @@ namespace JalvoRia.ExcelCreator
 					if (ci.sheetNo == sheet)
 					{
 						RectangleF p = place(new Rectangle(ci.x, ci.y, ci.x, ci.y));
-						DrawPicture(vg, area, ci.imageBinary, new RectangleF(p.X + ci.offsetX * scale * kx, p.Y + ci.offsetY * scale * ky, ci.width * scale * kx, ci.height * scale * ky));
+						DrawPicture(vg, area, ci.imageBinary, ci.imageType, new RectangleF(p.X + ci.offsetX * scale * kx, p.Y + ci.offsetY * scale * ky, ci.width * scale * kx, ci.height * scale * ky));
 					}
 				}
 			}
 		}
 
-		private static void DrawPicture(ViewGraphics vg, RectangleF area, byte[] image, RectangleF dest)
+		private static void DrawPicture(ViewGraphics vg, RectangleF area, byte[] image, Type type, RectangleF dest)
 		{
 			if (image == null || image.Length < 4 || dest.Width <= 0 || dest.Height <= 0 || !dest.IntersectsWith(area))
 			{
 				return;
 			}
-			Type type = image[0] == 0x89 ? Type.Png : image[0] == 0xFF ? Type.Jpeg : image[0] == 'G' ? Type.Gif : image[0] == 'B' ? Type.Bmp
-				: image.Length > 44 && image[41] == 'E' && image[42] == 'M' && image[43] == 'F' ? Type.Emf : Type.Wmf;
 			vg.DrawImage(image, type, Rectangle.Round(dest));
 		}
 
