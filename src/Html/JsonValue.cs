@@ -33,13 +33,9 @@ namespace JalvoRia.Html
 					{
 						sb.Append("null");
 					}
-					else if (value is bool)
+					else if (value is string)
 					{
-						sb.Append((bool)value ? "true" : "false");
-					}
-					else if (value is string || value is char || value is DateTime)
-					{
-						sb.Append(HttpUtility.JavaScriptStringEncode(Convert.ToString(value, CultureInfo.InvariantCulture), true));
+						sb.Append(HttpUtility.JavaScriptStringEncode((string)value, true));
 					}
 					else
 					{

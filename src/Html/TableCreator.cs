@@ -403,14 +403,15 @@ namespace JalvoRia.Html
 			}
 			sb.Append("</colgroup>\n");
 
-			Point[,] owner = new Point[this.columns, this.rows];
+			// the merged range each cell lies in; empty for a cell of its own
+			Rectangle[,] owner = new Rectangle[this.columns, this.rows];
 			foreach (Rectangle m in this.merges)
 			{
 				for (int y = m.Y; y < m.Bottom && y < this.rows; y++)
 				{
 					for (int x = m.X; x < m.Right && x < this.columns; x++)
 					{
-						owner[x, y] = new Point(m.X + 1, m.Y + 1);
+						owner[x, y] = m;
 					}
 				}
 			}
@@ -437,11 +438,12 @@ namespace JalvoRia.Html
 				sb.Append(tr.Count == 0 ? "<tr>" : "<tr style=\"" + Css(tr, null) + "\">");
 				for (int x = 0; x < this.columns; x++)
 				{
-					if (owner[x, y] != Point.Empty && owner[x, y] != new Point(x + 1, y + 1))
+					Rectangle span = owner[x, y].IsEmpty ? new Rectangle(x, y, 1, 1) : owner[x, y];
+					if (span.Location != new Point(x, y))
 					{
 						continue;
 					}
-					WriteCell(sb, x, y, row, withStyle);
+					WriteCell(sb, x, y, span, row, withStyle);
 				}
 				sb.Append("</tr>\n");
 			}
@@ -457,16 +459,8 @@ namespace JalvoRia.Html
 			return sb.ToString();
 		}
 
-		private void WriteCell(StringBuilder sb, int x, int y, Dictionary<string, string> row, bool withStyle)
+		private void WriteCell(StringBuilder sb, int x, int y, Rectangle span, Dictionary<string, string> row, bool withStyle)
 		{
-			Rectangle span = new Rectangle(x, y, 1, 1);
-			foreach (Rectangle m in this.merges)
-			{
-				if (m.X == x && m.Y == y)
-				{
-					span = m;
-				}
-			}
 			Dictionary<string, string> cell = new Dictionary<string, string>();
 			string classes = "";
 			foreach (Dictionary<string, string> level in new[] { this.all, Peek(this.cols, x), row, Peek(this.cells, new Point(x, y)) })
