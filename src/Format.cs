@@ -14,10 +14,10 @@ namespace JalvoRia.ExcelCreator
 	{
 		private static readonly CultureInfo en = CultureInfo.InvariantCulture;
 		private static readonly string[] colorNames = { "black", "white", "red", "green", "blue", "yellow", "magenta", "cyan" };
-		/// <summary>Japanese eras: start date, name, letter</summary>
 		/// <summary>Japanese built-in formats 27-36 and 50-58</summary>
 		private static readonly string[] japanese = { "[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"", "[$-411]ggge\"年\"m\"月\"d\"日\"", "m/d/yy", "yyyy\"年\"m\"月\"d\"日\"", "h\"時\"mm\"分\"", "h\"時\"mm\"分\"ss\"秒\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ge.m.d",
 			"[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ggge\"年\"m\"月\"d\"日\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"" };
+		/// <summary>Japanese eras: start date, name, letter</summary>
 		private static readonly string[] eras = { "20190501令和R", "19890108平成H", "19261225昭和S", "19120730大正T", "18680101明治M" };
 
 		/// <summary>

@@ -370,12 +370,12 @@ namespace JalvoRia.ExcelCreator
 			CellAttrInfo a = new CellAttrInfo
 			{
 				fls = (short)style.FillPattern,
-				icvFore = x != null ? Rgb(x.FillForegroundXSSFColor, 0) : style.FillForegroundColor,
-				icvBack = x != null ? Rgb(x.FillBackgroundXSSFColor, 0xFFFFFF) : style.FillBackgroundColor,
-				icvTop = x != null ? Rgb(x.TopBorderXSSFColor, 0) : style.TopBorderColor,
-				icvBottom = x != null ? Rgb(x.BottomBorderXSSFColor, 0) : style.BottomBorderColor,
-				icvLeft = x != null ? Rgb(x.LeftBorderXSSFColor, 0) : style.LeftBorderColor,
-				icvRight = x != null ? Rgb(x.RightBorderXSSFColor, 0) : style.RightBorderColor,
+				icvFore = Color(x?.FillForegroundXSSFColor, style.FillForegroundColor, 0),
+				icvBack = Color(x?.FillBackgroundXSSFColor, style.FillBackgroundColor, 0xFFFFFF),
+				icvTop = Color(x?.TopBorderXSSFColor, style.TopBorderColor, 0),
+				icvBottom = Color(x?.BottomBorderXSSFColor, style.BottomBorderColor, 0),
+				icvLeft = Color(x?.LeftBorderXSSFColor, style.LeftBorderColor, 0),
+				icvRight = Color(x?.RightBorderXSSFColor, style.RightBorderColor, 0),
 				dgTop = (short)style.BorderTop,
 				dgBottom = (short)style.BorderBottom,
 				dgLeft = (short)style.BorderLeft,
@@ -415,7 +415,7 @@ namespace JalvoRia.ExcelCreator
 		}
 
 		/// <summary>
-		/// A colour of a conditional format: RGB for .xlsx, the palette index for .xls.
+		/// A colour of a style or a conditional format: RGB for .xlsx, the palette index for .xls.
 		/// </summary>
 		private int Color(IColor color, short index, int auto)
 		{
@@ -443,8 +443,8 @@ namespace JalvoRia.ExcelCreator
 			d.marginBottom = this.sheet.GetMargin(MarginType.BottomMargin);
 			d.marginHeader = ps.HeaderMargin;
 			d.marginFooter = ps.FooterMargin;
-			d.headerString = this.sheet.Header is HeaderFooter ? ((HeaderFooter)this.sheet.Header).RawText : ((NPOI.XSSF.UserModel.Extensions.XSSFHeaderFooter)this.sheet.Header).Text;
-			d.footerString = this.sheet.Footer is HeaderFooter ? ((HeaderFooter)this.sheet.Footer).RawText : ((NPOI.XSSF.UserModel.Extensions.XSSFHeaderFooter)this.sheet.Footer).Text;
+			d.headerString = RawText(this.sheet.Header);
+			d.footerString = RawText(this.sheet.Footer);
 			int offset = this.xlsx ? 0 : 1;
 			d.rowBreaks = Array.ConvertAll(this.sheet.RowBreaks, b => b - offset);
 			d.colBreaks = Array.ConvertAll(this.sheet.ColumnBreaks, b => b - offset);
@@ -461,6 +461,14 @@ namespace JalvoRia.ExcelCreator
 				string first = printArea.Split(',')[0];
 				this.area = CellRangeAddress.ValueOf(first.Substring(first.LastIndexOf('!') + 1));
 			}
+		}
+
+		/// <summary>
+		/// A header's or footer's string with Excel's codes as stored.
+		/// </summary>
+		private static string RawText(IHeaderFooter h)
+		{
+			return h is HeaderFooter ? ((HeaderFooter)h).RawText : ((NPOI.XSSF.UserModel.Extensions.XSSFHeaderFooter)h).Text;
 		}
 
 		private void ReadPictures()
