@@ -844,11 +844,11 @@ namespace JalvoRia.ExcelCreator
             WriteImage(table, viewData, tableName, pageRect);
             if (this.editMode != 0)
             {
-                WriteDataValidation(table, viewData);
+                WriteDataValidation(table, viewData, pageRect);
             }
             if (viewData.conditionalFormattings != null && viewData.conditionalFormattings.Length > 0)
             {
-                WriteConditionalFormatting(table, viewData);
+                WriteConditionalFormatting(table, viewData, pageRect);
             }
             // The pattern cache belongs to one table, so class definitions are not reused across
             // tables that each carry their own style sheet.
@@ -948,6 +948,7 @@ namespace JalvoRia.ExcelCreator
             CellAttrInfo lastAttr = new CellAttrInfo();
             bool lastDataExist = false;
             int cellDataCount = viewData.cellData.Count;
+            CellData[] pageCells = viewData.cellData.ToArray();
 
             // The pattern cache is rebuilt for each table. WritePattern relies on this having run.
             patterns = new Dictionary<string, string>();
@@ -960,7 +961,7 @@ namespace JalvoRia.ExcelCreator
                 string formatClass_minus = null;
                 string formatClass_zero = null;
                 bool useColorFormat = false;
-                CellData cellData = viewData.cellData[j];
+                CellData cellData = pageCells[j];
                 // Cells outside the sheet's column and row arrays, outside the page, or with
                 // negative start are skipped.
                 if (cellData.start.X >= viewData.cellWidth.Length || cellData.start.X > pageRect.Width || cellData.start.Y >= viewData.cellHeight.Length || cellData.start.Y > pageRect.Height
@@ -1021,9 +1022,9 @@ namespace JalvoRia.ExcelCreator
 
                 CellAttrInfo attr = viewData.attrInfo[attrIndex];
 
-                // From here on the cell's coordinates are relative to the page. This changes the
-                // entry stored in viewData.cellData itself, so any later pass over the same
-                // viewData sees the shifted values.
+                // From here on the cell's coordinates are relative to the page, on a copy, so the
+                // entry stored in viewData.cellData keeps its sheet position.
+                cellData = pageCells[j] = cellData.CopyTo();
                 cellData.start.X -= pageRect.X;
                 cellData.start.Y -= pageRect.Y;
                 cellData.start.Width -= pageRect.X;
@@ -1055,7 +1056,7 @@ namespace JalvoRia.ExcelCreator
                     bool cellDataExist = true;
                     if (lastDataExist == true)
                     {
-                        CellData lastCellData = viewData.cellData[j - 1];
+                        CellData lastCellData = pageCells[j - 1];
                         // The previous cell counts only if it covers the same rows, ends in the
                         // column directly to the left, and that column is visible.
                         if (cellData.start.Y == lastCellData.start.Y && cellData.start.Height == lastCellData.start.Height
@@ -1580,7 +1581,7 @@ namespace JalvoRia.ExcelCreator
             image = null;
             return mimeType;
         }
-        private void WriteDataValidation(TableCreator tableCreator, ViewData viewData)
+        private void WriteDataValidation(TableCreator tableCreator, ViewData viewData, Rectangle pageRect)
         {
             if (viewData.dataValidations == null)
             {
@@ -1612,6 +1613,12 @@ namespace JalvoRia.ExcelCreator
                         {
                             for (int l = validation.cellPositions[j].sx; l <= validation.cellPositions[j].ex; l++)
                             {
+                                if (l < pageRect.X || l > pageRect.Width || k < pageRect.Y || k > pageRect.Height)
+                                {
+                                    continue;
+                                }
+                                int x = l - pageRect.X;
+                                int y = k - pageRect.Y;
                                 int textInfoIndex = 0;
                                 int cellDataIndex = SearchCellData(viewData, l, k, false);
                                 if (cellDataIndex >= 0 && cellDataIndex < viewData.cellData.Count)
@@ -1630,10 +1637,9 @@ namespace JalvoRia.ExcelCreator
                                     }
 
                                     // The same editMode rules as WriteTableData decide which cells
-                                    // receive validation. Positions here are absolute sheet
-                                    // positions.
+                                    // receive validation, on page-relative positions as there.
                                     if (editMode == 99 || (editMode == 1 && locked == 0) || (editMode == 2 && viewData.cellData[cellDataIndex].isNamedCell) ||
-                                        (editMode == 64 && l < 10 && k < 15))
+                                        (editMode == 64 && x < 10 && y < 15))
                                     {
                                         switch (validation.type)
                                         {
@@ -1642,12 +1648,12 @@ namespace JalvoRia.ExcelCreator
                                                 string str = GetVerify(validation._operator, validation.min, validation.max, validation.error);
                                                 if (!string.IsNullOrEmpty(str))
                                                 {
-                                                    tableCreator.SetVerify(SelectMethod.Format, TableZone.All, 0, l, k, str);
+                                                    tableCreator.SetVerify(SelectMethod.Format, TableZone.All, 0, x, y, str);
                                                 }
                                                 break;
                                             case DataValidationType.List:
-                                                tableCreator.SetValueType(SelectMethod.Format, TableZone.All, 0, l, k, ValueType.List);
-                                                tableCreator.SetFormat(SelectMethod.Format, TableZone.All, 0, l, k, formatStr.ToString());
+                                                tableCreator.SetValueType(SelectMethod.Format, TableZone.All, 0, x, y, ValueType.List);
+                                                tableCreator.SetFormat(SelectMethod.Format, TableZone.All, 0, x, y, formatStr.ToString());
                                                 break;
                                         }
                                     }
@@ -1658,7 +1664,7 @@ namespace JalvoRia.ExcelCreator
                 }
             }
         }
-        private void WriteConditionalFormatting(TableCreator tableCreator, ViewData viewData)
+        private void WriteConditionalFormatting(TableCreator tableCreator, ViewData viewData, Rectangle pageRect)
         {
             if (viewData.conditionalFormattings == null)
             {
@@ -1678,8 +1684,13 @@ namespace JalvoRia.ExcelCreator
                             int x_misc = 0;
                             bool beforeExist = false;
                             Formatting newFormat = new Formatting();
-                            foreach (Point fitPoint in rule.fitPosition)
+                            foreach (Point sheetPoint in rule.fitPosition)
                             {
+                                if (sheetPoint.X < pageRect.X || sheetPoint.X > pageRect.Width || sheetPoint.Y < pageRect.Y || sheetPoint.Y > pageRect.Height)
+                                {
+                                    continue;
+                                }
+                                Point fitPoint = new Point(sheetPoint.X - pageRect.X, sheetPoint.Y - pageRect.Y);
                                 x_misc = x_before;
                                 int y_misc = y_before;
                                 x_before = fitPoint.X;
@@ -1715,7 +1726,7 @@ namespace JalvoRia.ExcelCreator
                                 CellAttrInfo attr = null;
                                 int attrIndex = 0;
                                 int textInfoIndex = 0;
-                                int cellDataIndex = SearchCellData(viewData, fitPoint.X, fitPoint.Y, false);
+                                int cellDataIndex = SearchCellData(viewData, sheetPoint.X, sheetPoint.Y, false);
                                 if (cellDataIndex >= 0 && cellDataIndex < viewData.cellData.Count)
                                 {
                                     if (viewData.cellData[cellDataIndex].pos >= 0)

@@ -74,6 +74,11 @@ namespace JalvoRia.ExcelCreator
 		public bool isNamedCell;
 		/// <summary>1, -1 or 0 for numbers</summary>
 		public int sign = 1;
+
+		public CellData CopyTo()
+		{
+			return (CellData)MemberwiseClone();
+		}
 	}
 
 	public class CellAttrInfo

@@ -243,6 +243,38 @@ namespace JalvoRia.ExcelCreator.Tests
 		}
 
 		[Fact]
+		public void PagesGetTheirOwnConditionalFormatsAndValidations()
+		{
+			string path = Build(".xlsx", (book, sheet) =>
+			{
+				sheet.SetRowBreak(0);
+				Cell(sheet, 0, 1).SetCellValue(50000);
+				for (int row = 1; row <= 4; row++)
+				{
+					Cell(sheet, row, 1).SetCellValue(row == 3 ? 20000 : row);
+				}
+				Cell(sheet, 2, 0).SetCellValue("Yes");
+				IDataValidationHelper helper = sheet.GetDataValidationHelper();
+				sheet.AddValidationData(helper.CreateValidation(helper.CreateExplicitListConstraint(new[] { "Yes", "No" }), new CellRangeAddressList(2, 2, 0, 0)));
+				ISheetConditionalFormatting cf = sheet.SheetConditionalFormatting;
+				IConditionalFormattingRule rule = cf.CreateConditionalFormattingRule(ComparisonOperator.GreaterThan, "10000");
+				rule.CreatePatternFormatting().FillBackgroundColor = IndexedColors.BrightGreen.Index;
+				cf.AddConditionalFormatting(new[] { new CellRangeAddress(1, 4, 1, 1) }, rule);
+			});
+			using (HtmlCreator creator = new HtmlCreator(path))
+			{
+				creator.EditMode = 99;
+				List<string> pages = creator.GetHtmlArray("t");
+				Assert.DoesNotContain("#00FF00", pages[0]);
+				Assert.DoesNotContain("<select", pages[0]);
+				Assert.Single(Regex.Matches(pages[1], "#00FF00"));
+				Assert.Matches("<td[^>]*background-color:#00FF00;[^>]*><input type=\"text\" value=\"20000\"", pages[1]);
+				Assert.Contains("<select data-type=\"list\" data-format=\";Yes;No\"><option selected=\"selected\">Yes</option><option>No</option></select>", pages[1]);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
 		public void GetPatternDrawsForeAndBackColours()
 		{
 			View view = new View();
