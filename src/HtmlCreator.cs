@@ -316,7 +316,11 @@ namespace JalvoRia.ExcelCreator
             {
                 return ErrorNo.NoProperPtr;
             }
-            return SaveAs(fs);
+            // The file is closed even when the conversion throws.
+            using (fs)
+            {
+                return SaveAs(fs);
+            }
         }
         /// <summary>
         /// 変換したExcelドキュメントを指定したストリームにHTML形式で保存する。
@@ -1303,13 +1307,16 @@ namespace JalvoRia.ExcelCreator
                     }
                     if (viewData.hyperlinks != null && viewData.hyperlinks.Length > 0 && hyperlinkEnabled)
                     {
+                        // Link ranges are sheet positions, so they are compared with the cell's
+                        // entry in viewData.cellData, not with its page-relative copy.
+                        Rectangle sheetStart = viewData.cellData[j].start;
                         for (int k = 0; k < viewData.hyperlinks.Length; k++)
                         {
                             Hyperlink hlink = viewData.hyperlinks[k];
                             if (hlink != null && hlink.cellPosition != null)
                             {
-                                if (cellData.start.X >= hlink.cellPosition.sx && cellData.start.X <= hlink.cellPosition.ex
-                                    && cellData.start.Y >= hlink.cellPosition.sy && cellData.start.Y <= hlink.cellPosition.ey)
+                                if (sheetStart.X >= hlink.cellPosition.sx && sheetStart.X <= hlink.cellPosition.ex
+                                    && sheetStart.Y >= hlink.cellPosition.sy && sheetStart.Y <= hlink.cellPosition.ey)
                                 {
                                     // Links with a javascript, vbscript or data scheme are left as
                                     // plain text.
@@ -1420,28 +1427,28 @@ namespace JalvoRia.ExcelCreator
 
                     for (int k = shapeRange.X; k < shapeRange.Width; k++)
                     {
-                        rect.Width += viewData.cellWidth[k];
+                        rect.Width += viewData.cellWidth[k + pageRect.X];
                     }
                 }
                 else
                 {
                     for (int k = shapeRange.Width; k < shapeRange.X; k++)
                     {
-                        rect.Width -= viewData.cellWidth[k];
+                        rect.Width -= viewData.cellWidth[k + pageRect.X];
                     }
                 }
                 if (shapeRange.Y < shapeRange.Height)
                 {
                     for (int k = shapeRange.Y; k < shapeRange.Height; k++)
                     {
-                        rect.Height += viewData.cellHeight[k];
+                        rect.Height += viewData.cellHeight[k + pageRect.Y];
                     }
                 }
                 else
                 {
                     for (int k = shapeRange.Height; k < shapeRange.Y; k++)
                     {
-                        rect.Height -= viewData.cellHeight[k];
+                        rect.Height -= viewData.cellHeight[k + pageRect.Y];
                     }
                 }
                 Rectangle shapeRelativeRange = viewData.shapeInfo[i].rectRelative;
@@ -1451,10 +1458,10 @@ namespace JalvoRia.ExcelCreator
                     // The legacy format stores an image's offset inside its anchor cell in 1/1024
                     // of the cell width and 1/255 of the cell height. For example, a 64px column
                     // with offset 512 adds 64 * 512 / 1024 = 32px.
-                    rect.X += viewData.cellWidth[shapeRange.X] * shapeRelativeRange.X / 1024;
-                    rect.Width += viewData.cellWidth[shapeRange.Width] * shapeRelativeRange.Width / 1024;
-                    rect.Y += viewData.cellHeight[shapeRange.Y] * shapeRelativeRange.Y / 255;
-                    rect.Height += viewData.cellHeight[shapeRange.Height] * shapeRelativeRange.Height / 255;
+                    rect.X += viewData.cellWidth[shapeRange.X + pageRect.X] * shapeRelativeRange.X / 1024;
+                    rect.Width += viewData.cellWidth[shapeRange.Width + pageRect.X] * shapeRelativeRange.Width / 1024;
+                    rect.Y += viewData.cellHeight[shapeRange.Y + pageRect.Y] * shapeRelativeRange.Y / 255;
+                    rect.Height += viewData.cellHeight[shapeRange.Height + pageRect.Y] * shapeRelativeRange.Height / 255;
                 }
                 else
                 {
@@ -1863,9 +1870,13 @@ namespace JalvoRia.ExcelCreator
                                     //値・書式・セルの修正
                                     if (formattigs.formatCode != null)
                                     {
-                                        document.Seek(viewData.cellData[cellDataIndex].pos, SeekOrigin.Begin);
-                                        document.Read(ref attrIndex);
-                                        document.Read(ref textInfoIndex);
+                                        // A placeholder without a record (pos -1) has no text to read.
+                                        if (viewData.cellData[cellDataIndex].pos >= 0)
+                                        {
+                                            document.Seek(viewData.cellData[cellDataIndex].pos, SeekOrigin.Begin);
+                                            document.Read(ref attrIndex);
+                                            document.Read(ref textInfoIndex);
+                                        }
 
                                         short wrap = ((attr != null) ? attr.fWrap : (short)0);
                                         ValueType valueType = GetValueType(viewData.cellData[cellDataIndex].type, wrap);

@@ -458,9 +458,9 @@ namespace JalvoRia.ExcelCreator
         {
             set
             {
-                // Clears the previous list before replacing it. If a caller passes the same list
-                // instance again, it is emptied before being stored.
-                if (this.canvasImages != null)
+                // Clears the previous list before replacing it. The same list passed again is
+                // kept as it is.
+                if (this.canvasImages != null && this.canvasImages != value)
                 {
                     this.canvasImages.Clear();
                 }
@@ -481,23 +481,27 @@ namespace JalvoRia.ExcelCreator
 			FileStream saveStream;
 			try
 			{
-				// FileStream throws ArgumentException for an empty or malformed path. That case
-				// and every other open failure are turned into error codes instead of exceptions.
+				// FileStream throws ArgumentException for an empty or malformed path, which gives
+				// NoFileName. Every other open failure is turned into an error code too.
 				saveStream = new FileStream(fileName, FileMode.Create);
 			}
 			catch ( ArgumentException )
 			{
-				return ErrorNo.OUTSIDE_PRINT_AREA;
+				return ErrorNo.NoFileName;
 			}
 			catch
 			{
 				return ErrorNo.INVALID_EXCEL_FILE;
 			}
-			ErrorNo errorNo = this.SavePDF( saveStream, false );
-			// Closes the stream only after a normal return from SavePDF. An exception thrown
-			// inside SavePDF leaves the file handle open.
-			saveStream.Close();
-			return errorNo;
+			// The stream is closed even when SavePDF throws.
+			try
+			{
+				return this.SavePDF( saveStream, false );
+			}
+			finally
+			{
+				saveStream.Close();
+			}
 		}
 
 		public ErrorNo SaveAs( string fileName , bool delete )
@@ -509,15 +513,20 @@ namespace JalvoRia.ExcelCreator
 			}
 			catch ( ArgumentException )
 			{
-				return ErrorNo.OUTSIDE_PRINT_AREA;
+				return ErrorNo.NoFileName;
 			}
 			catch
 			{
 				return ErrorNo.INVALID_EXCEL_FILE;
 			}
-			ErrorNo errorNo = this.SavePDF( saveStream, delete );
-			saveStream.Close();
-			return errorNo;
+			try
+			{
+				return this.SavePDF( saveStream, delete );
+			}
+			finally
+			{
+				saveStream.Close();
+			}
 		}
 
         public ErrorNo SaveAs( Stream saveStream )
@@ -708,14 +717,11 @@ namespace JalvoRia.ExcelCreator
 
             try
             {
-                // Reads the whole stream from its current position in a single Read call.
-                // Stream.Read may return fewer bytes than asked, and the length must fit in an
-                // int.
-                byte[] buff = new byte[sourceStream.Length];
-                sourceStream.Read(buff, 0, (int)sourceStream.Length);
+                // Copies the whole stream from its start, however many bytes each Read returns.
+                sourceStream.Seek(0, SeekOrigin.Begin);
 
                 FileStream stream = new FileStream(this.workFileName, FileMode.Create);
-                stream.Write(buff, 0, buff.Length);
+                sourceStream.CopyTo(stream);
                 stream.Close();
 
             }

@@ -300,7 +300,8 @@ namespace JalvoRia.ExcelCreator {
 		public void DrawLine(Pen pen, Point pt1, Point pt2) {
 			//for the solution of bug 0019116
 			if(pt1.X == pt2.X && pt1.Y == pt2.Y) {
-				this.FillRectangle(new SolidBrush(pen.Color), new Rectangle(pt1.X, pt1.Y, 1, 1));
+				using(SolidBrush brush = new SolidBrush(pen.Color))
+					this.FillRectangle(brush, new Rectangle(pt1.X, pt1.Y, 1, 1));
 				return;
 			}
 			switch(graphicsMode) {
@@ -324,7 +325,8 @@ namespace JalvoRia.ExcelCreator {
 		public void DrawLine(Pen pen, PointF pt1, PointF pt2) {
 			//for the solution of bug 0019116
 			if(pt1.X == pt2.X && pt1.Y == pt2.Y) {
-				this.FillRectangle(new SolidBrush(pen.Color), new RectangleF(pt1.X, pt1.Y, 1, 1));
+				using(SolidBrush brush = new SolidBrush(pen.Color))
+					this.FillRectangle(brush, new RectangleF(pt1.X, pt1.Y, 1, 1));
 				return;
 			}
 			switch(graphicsMode) {
@@ -577,8 +579,11 @@ namespace JalvoRia.ExcelCreator {
 					RectangleF trect = GetTextArea(s, font, format);
 					//for the solution of bug 0019572
 					//change the text rectangle to the statement to decide whether paint the text.
-					trect.X += rect.X;
+					// Far-aligned text comes with a negative width and ends at the right edge of the
+					// layout rectangle; GetDrawArea turns it back into a normal box.
+					trect.X += (trect.Width < 0) ? rect.Right : rect.X;
 					trect.Y += rect.Y;
+					trect = GetDrawArea(GetRectPoints(trect));
 					if(!trect.IntersectsWith(rect)) {
 						break;
 					}
@@ -1087,10 +1092,10 @@ namespace JalvoRia.ExcelCreator {
 			if(!area.IntersectsWith(clip))
 				return;
 			area.Intersect(clip);
-			// An empty rcBounds means nothing has been recorded yet, so the first area replaces
-			// it. A union with the 0,0 starting rectangle would wrongly pull the origin into the
-			// area.
-			if(this.rcBounds.IsEmpty) {
+			// rcBounds still equal to its 0,0,0,0 start means nothing has been recorded yet, so the
+			// first area replaces it. A union with that rectangle would wrongly pull the origin
+			// into the area. A recorded line has no height or width and is kept like any area.
+			if(this.rcBounds == RectangleF.Empty) {
 				this.rcBounds = area;
 			}
 			else {
@@ -1190,6 +1195,9 @@ namespace JalvoRia.ExcelCreator {
 			// text in Calc mode would move or unclip everything drawn after it.
 			viewGraphics.Transform = matrix;
 			viewGraphics.Clip = region;
+			// Both setters copy what they are given, so the copies read above are freed.
+			matrix.Dispose();
+			region.Dispose();
 			sf.Dispose();
 			sf = null;
 			return rect;

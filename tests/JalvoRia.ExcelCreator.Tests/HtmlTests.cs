@@ -5,6 +5,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using JalvoRia.Html;
 using NPOI.HSSF.UserModel;
+using NPOI.OpenXmlFormats.Spreadsheet;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
 using NPOI.XSSF.UserModel;
@@ -243,7 +244,7 @@ namespace JalvoRia.ExcelCreator.Tests
 		}
 
 		[Fact]
-		public void PagesGetTheirOwnConditionalFormatsAndValidations()
+		public void PagesGetTheirOwnFormatsValidationsLinksAndPictures()
 		{
 			string path = Build(".xlsx", (book, sheet) =>
 			{
@@ -253,6 +254,12 @@ namespace JalvoRia.ExcelCreator.Tests
 				{
 					Cell(sheet, row, 1).SetCellValue(row == 3 ? 20000 : row);
 				}
+				sheet.GetRow(1).HeightInPoints = 60;
+				Cell(sheet, 2, 1).Hyperlink = book.GetCreationHelper().CreateHyperlink(HyperlinkType.Url);
+				Cell(sheet, 2, 1).Hyperlink.Address = "http://example.com/";
+				IClientAnchor anchor = book.GetCreationHelper().CreateClientAnchor();
+				anchor.Col1 = 2; anchor.Row1 = 2; anchor.Col2 = 3; anchor.Row2 = 4;
+				sheet.CreateDrawingPatriarch().CreatePicture(anchor, book.AddPicture(PdfGraphicsTests.Png(), PictureType.PNG));
 				Cell(sheet, 2, 0).SetCellValue("Yes");
 				IDataValidationHelper helper = sheet.GetDataValidationHelper();
 				sheet.AddValidationData(helper.CreateValidation(helper.CreateExplicitListConstraint(new[] { "Yes", "No" }), new CellRangeAddressList(2, 2, 0, 0)));
@@ -260,11 +267,18 @@ namespace JalvoRia.ExcelCreator.Tests
 				IConditionalFormattingRule rule = cf.CreateConditionalFormattingRule(ComparisonOperator.GreaterThan, "10000");
 				rule.CreatePatternFormatting().FillBackgroundColor = IndexedColors.BrightGreen.Index;
 				cf.AddConditionalFormatting(new[] { new CellRangeAddress(1, 4, 1, 1) }, rule);
+				// A number format on a cell that holds nothing.
+				IConditionalFormattingRule empty = cf.CreateConditionalFormattingRule("TRUE");
+				int dxf = ((XSSFWorkbook)book).GetStylesSource().PutDxf(new CT_Dxf { numFmt = new CT_NumFmt { numFmtId = 200, formatCode = "0.00" } });
+				cf.AddConditionalFormatting(new[] { new CellRangeAddress(4, 4, 3, 3) }, empty);
+				((XSSFSheet)sheet).GetCTWorksheet().conditionalFormatting[1].cfRule[0].dxfId = (uint)dxf - 1;
 			});
 			using (HtmlCreator creator = new HtmlCreator(path))
 			{
 				creator.EditMode = 99;
 				List<string> pages = creator.GetHtmlArray("t");
+				Assert.Contains("target=\"_blank\">2</a>", pages[1]);
+				Assert.Matches("<img [^>]*;height:40px\"", pages[1]);
 				Assert.DoesNotContain("#00FF00", pages[0]);
 				Assert.DoesNotContain("<select", pages[0]);
 				Assert.Single(Regex.Matches(pages[1], "#00FF00"));

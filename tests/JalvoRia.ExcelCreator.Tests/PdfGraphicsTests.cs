@@ -17,7 +17,7 @@ namespace JalvoRia.ExcelCreator.Tests
 		/// <summary>
 		/// A 20 by 10 picture: green left half, transparent right half.
 		/// </summary>
-		private static byte[] Png()
+		internal static byte[] Png()
 		{
 			using (Bitmap bitmap = new Bitmap(20, 10))
 			using (MemoryStream stream = new MemoryStream())

@@ -127,6 +127,8 @@ namespace JalvoRia.ExcelCreator.Tests
 			XSSFWorkbook wb = new XSSFWorkbook();
 			AddSheet(wb, "Secret", (1, 1, "Hidden"));
 			MemoryStream source = new MemoryStream(File.ReadAllBytes(this.Write(wb, "secret.xlsx")));
+			// The whole stream is read, wherever its position stands.
+			source.Seek(0, SeekOrigin.End);
 			MemoryStream output = new MemoryStream();
 			using (PdfCreator creator = new PdfCreator(source, ExcelFileType.Excel2007))
 			{
