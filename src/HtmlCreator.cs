@@ -606,13 +606,13 @@ namespace JalvoRia.ExcelCreator
                         attr.PaperName = viewData.paperName;
                         attr.Orientation = viewData.orientation;
                         string str = "";
-                        var json = new DataContractJsonSerializer(typeof(WebPagesAttribute));
-                        using (var ms = new System.IO.MemoryStream())
+                        var serializer = new DataContractJsonSerializer(typeof(WebPagesAttribute));
+                        using (var ms = new MemoryStream())
                         {
-                            json.WriteObject(ms, attr);
+                            serializer.WriteObject(ms, attr);
                             // The JSON is embedded in an HTML comment, for example
                             // <!--AdvPaperAttribute:{...}-->.
-                            str = System.Text.Encoding.UTF8.GetString(ms.ToArray());
+                            str = Encoding.UTF8.GetString(ms.ToArray());
                         }
                         //ページ属性をHTMLに埋め込む
                         str = "<!--AdvPaperAttribute:" + str + "-->\n";
@@ -729,7 +729,7 @@ namespace JalvoRia.ExcelCreator
                                 // The header and footer font size takes both the sheet zoom
                                 // (viewData.scale) and tableScale into account, the same as for
                                 // table cells.
-                                table.SetFont(SelectMethod.Format, TableZone.All, 0, i, 0, GetFontStyle(textInfo[j].fontStyle), FontVariant.Normal, GetFontWeight(textInfo[j].fontStyle), GetFontSize(textInfo[j].fontPoint * (double)viewData.scale / 100.0, tableScale), null, textInfo[j].fontName);
+                                table.SetFont(SelectMethod.Format, TableZone.All, 0, i, 0, GetFontStyle(textInfo[j].fontStyle), FontVariant.Normal, GetFontWeight(textInfo[j].fontStyle), GetFontSize(textInfo[j].fontPoint * viewData.scale / 100.0, tableScale), null, textInfo[j].fontName);
 
                                 int uline = 0;
                                 if (textInfo[j].fontULine != 0)
@@ -880,10 +880,10 @@ namespace JalvoRia.ExcelCreator
             //行高
             for (int i = pageRect.Y; i <= pageRect.Height; i++)
             {
-                int rowWidth = viewData.cellHeight[i] * tableScale / 100;
+                int rowHeight = viewData.cellHeight[i] * tableScale / 100;
                 // A zero-height row is hidden with display:none rather than drawn 0px high. It
                 // still adds 0 to the total height.
-                if (rowWidth == 0)
+                if (rowHeight == 0)
                 {
                     //行を非表示とする
                     tableCreator.SetStyle(SelectMethod.DataColumn, TableZone.All, 0, 0, i - pageRect.Y, "display", "none", false);
@@ -891,9 +891,9 @@ namespace JalvoRia.ExcelCreator
                 else
                 {
                     //行を表示とする
-                    tableCreator.SetRowHeight(SelectMethod.DataColumn, TableZone.All, 0, 0, i - pageRect.Y, rowWidth.ToString() + "px");
+                    tableCreator.SetRowHeight(SelectMethod.DataColumn, TableZone.All, 0, 0, i - pageRect.Y, rowHeight.ToString() + "px");
                 }
-                tableTotalHeight += rowWidth;
+                tableTotalHeight += rowHeight;
             }
 
             //セル結合
@@ -942,7 +942,7 @@ namespace JalvoRia.ExcelCreator
 
             // The sheet's default font is set on every cell first, then overridden per cell for
             // any cell whose font index is not 0.
-            tableCreator.SetFont(SelectMethod.All, TableZone.All, 0, 0, 0, GetFontStyle(viewData.defFontStyle), FontVariant.Normal, GetFontWeight(viewData.defFontStyle), GetFontSize(viewData.defFontPoint * (double)viewData.scale / 100.0, tableScale), null, viewData.defFontName);
+            tableCreator.SetFont(SelectMethod.All, TableZone.All, 0, 0, 0, GetFontStyle(viewData.defFontStyle), FontVariant.Normal, GetFontWeight(viewData.defFontStyle), GetFontSize(viewData.defFontPoint * viewData.scale / 100.0, tableScale), null, viewData.defFontName);
 
             if (editMode == 2)
             {
@@ -1057,7 +1057,7 @@ namespace JalvoRia.ExcelCreator
                 // row is not written again, so the shared edge is not drawn twice.
                 if (attr.dgLeft > 0)
                 {
-                    bool cellDataExist = true;
+                    bool drawLeftBorder = true;
                     if (lastDataExist == true)
                     {
                         CellData lastCellData = pageCells[j - 1];
@@ -1067,11 +1067,11 @@ namespace JalvoRia.ExcelCreator
                             && cellData.start.X - 1 == lastCellData.start.Width && viewData.cellWidth[lastCellData.start.X] != 0
                             && lastAttr.dgRight == attr.dgLeft)
                         {
-                            cellDataExist = false;
+                            drawLeftBorder = false;
                         }
 
                     }
-                    if (cellDataExist)
+                    if (drawLeftBorder)
                     {
                         tableCreator.SetBorderLeft(SelectMethod.Format, TableZone.All, 0, cellData.start.X, cellData.start.Y, GetBorderWeight(attr.dgLeft), GetColorString(attr.icvLeft), GetBorderStyle(attr.dgLeft));
                     }
@@ -1160,7 +1160,7 @@ namespace JalvoRia.ExcelCreator
                         tableCreator.SetColor(SelectMethod.Format, TableZone.All, 0, cellData.start.X, cellData.start.Y, fontColorStr);
                     }
 
-                    tableCreator.SetFont(SelectMethod.Format, TableZone.All, 0, cellData.start.X, cellData.start.Y, GetFontStyle(font.fontStyle), FontVariant.Normal, GetFontWeight(font.fontStyle), GetFontSize(font.fontPoint * (double)viewData.scale / 100.0, tableScale), null, font.fontName);
+                    tableCreator.SetFont(SelectMethod.Format, TableZone.All, 0, cellData.start.X, cellData.start.Y, GetFontStyle(font.fontStyle), FontVariant.Normal, GetFontWeight(font.fontStyle), GetFontSize(font.fontPoint * viewData.scale / 100.0, tableScale), null, font.fontName);
 
                     // uline works as a flag sum: 1 is underline, 2 is strike-through and 3 is
                     // both. Strike-through is bit value 4 of fontStyle, read after the 16 and 8
@@ -1626,7 +1626,7 @@ namespace JalvoRia.ExcelCreator
                                 }
                                 int x = l - pageRect.X;
                                 int y = k - pageRect.Y;
-                                int textInfoIndex = 0;
+                                int attrIndex = 0;
                                 int cellDataIndex = SearchCellData(viewData, l, k, false);
                                 if (cellDataIndex >= 0 && cellDataIndex < viewData.cellData.Count)
                                 {
@@ -1635,12 +1635,12 @@ namespace JalvoRia.ExcelCreator
                                     if (viewData.cellData[cellDataIndex].pos >= 0)
                                     {
                                         document.Seek(viewData.cellData[cellDataIndex].pos, SeekOrigin.Begin);
-                                        document.Read(ref textInfoIndex);
+                                        document.Read(ref attrIndex);
 
                                         // The first int of a cell record is its attribute index,
                                         // which is used here to read the lock flag. Cells with no
                                         // record count as locked.
-                                        locked = viewData.attrInfo[textInfoIndex].fLocked;
+                                        locked = viewData.attrInfo[attrIndex].fLocked;
                                     }
 
                                     // The same editMode rules as WriteTableData decide which cells
@@ -1688,9 +1688,9 @@ namespace JalvoRia.ExcelCreator
                         {
                             int x_before = 0;
                             int y_before = 0;
-                            int x_misc = 0;
+                            int x_prev = 0;
                             bool beforeExist = false;
-                            Formatting newFormat = new Formatting();
+                            Formatting lastFormat = new Formatting();
                             foreach (Point sheetPoint in rule.fitPosition)
                             {
                                 if (sheetPoint.X < pageRect.X || sheetPoint.X > pageRect.Width || sheetPoint.Y < pageRect.Y || sheetPoint.Y > pageRect.Height)
@@ -1698,31 +1698,31 @@ namespace JalvoRia.ExcelCreator
                                     continue;
                                 }
                                 Point fitPoint = new Point(sheetPoint.X - pageRect.X, sheetPoint.Y - pageRect.Y);
-                                x_misc = x_before;
-                                int y_misc = y_before;
+                                x_prev = x_before;
+                                int y_prev = y_before;
                                 x_before = fitPoint.X;
                                 y_before = fitPoint.Y;
                                 // fitPosition runs are tracked row by row. A new row, or a gap in
                                 // the columns, starts a new run, so left borders are compared only
                                 // with the cell directly to the left.
-                                if (y_misc != y_before)
+                                if (y_prev != y_before)
                                 {
                                     beforeExist = false;
                                 }
-                                if (y_misc != y_before || x_misc + 1 != x_before)
+                                if (y_prev != y_before || x_prev + 1 != x_before)
                                 {
                                     //new Formattingする
-                                    newFormat = new Formatting();
+                                    lastFormat = new Formatting();
                                 }
 
-                                Formatting formattigs;
+                                Formatting formatting;
                                 if (rule.dxf != null)
                                 {
-                                    formattigs = rule.dxf.CopyTo();
+                                    formatting = rule.dxf.CopyTo();
                                 }
                                 else
                                 {
-                                    formattigs = new Formatting();
+                                    formatting = new Formatting();
                                 }
 
                                 string formatClass_plus = null;
@@ -1747,105 +1747,105 @@ namespace JalvoRia.ExcelCreator
                                     // fls -1 means the rule keeps the cell's own fill. With no
                                     // stored cell, the default attribute 0 is used. A colour with
                                     // fill style 0 becomes a solid fill.
-                                    if (formattigs.fls == -1)
+                                    if (formatting.fls == -1)
                                     {
                                         if (attr != null)
                                         {
-                                            formattigs.fls = attr.fls;
-                                            formattigs.icvBack = attr.icvBack;
-                                            formattigs.icvFore = attr.icvFore;
+                                            formatting.fls = attr.fls;
+                                            formatting.icvBack = attr.icvBack;
+                                            formatting.icvFore = attr.icvFore;
                                         }
                                         else
                                         {
                                             //Default
-                                            formattigs.fls = viewData.attrInfo[0].fls;
+                                            formatting.fls = viewData.attrInfo[0].fls;
                                         }
-                                        if (formattigs.fls == 0 && formattigs.icvBack != 0)
+                                        if (formatting.fls == 0 && formatting.icvBack != 0)
                                         {
-                                            formattigs.fls = 1;
+                                            formatting.fls = 1;
                                         }
                                     }
 
                                     // fls above 0 applies a pattern, 0 removes the cell's fill,
                                     // and any other value leaves it as is.
-                                    if (formattigs.fls > 0)
+                                    if (formatting.fls > 0)
                                     {
-                                        WritePattern(tableCreator, formattigs, fitPoint.X, fitPoint.Y);
+                                        WritePattern(tableCreator, formatting, fitPoint.X, fitPoint.Y);
                                     }
-                                    else if (formattigs.fls == 0)
+                                    else if (formatting.fls == 0)
                                     {
                                         if (attr != null)
                                         {
-                                            formattigs.fls = attr.fls;
-                                            formattigs.icvFore = attr.icvFore;
-                                            formattigs.icvBack = attr.icvBack;
+                                            formatting.fls = attr.fls;
+                                            formatting.icvFore = attr.icvFore;
+                                            formatting.icvBack = attr.icvBack;
                                         }
                                         else
                                         {
                                             //Default
-                                            formattigs.fls = viewData.attrInfo[0].fls;
-                                            formattigs.icvFore = viewData.attrInfo[0].icvFore;
-                                            formattigs.icvBack = viewData.attrInfo[0].icvBack;
+                                            formatting.fls = viewData.attrInfo[0].fls;
+                                            formatting.icvFore = viewData.attrInfo[0].icvFore;
+                                            formatting.icvBack = viewData.attrInfo[0].icvBack;
                                         }
 
                                         //DeletePattern
-                                        DeletePattern(tableCreator, formattigs, fitPoint.X, fitPoint.Y);
+                                        DeletePattern(tableCreator, formatting, fitPoint.X, fitPoint.Y);
                                     }
 
                                     // The same rule applies to each border: above 0 sets it, 0
                                     // removes it, and a negative value keeps the cell's border.
-                                    if (formattigs.dgTop > 0)
+                                    if (formatting.dgTop > 0)
                                     {
-                                        tableCreator.SetBorderTop(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formattigs.dgTop), GetColorString(formattigs.icvTop), GetBorderStyle(formattigs.dgTop));
+                                        tableCreator.SetBorderTop(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formatting.dgTop), GetColorString(formatting.icvTop), GetBorderStyle(formatting.dgTop));
                                     }
-                                    else if (formattigs.dgTop == 0)
+                                    else if (formatting.dgTop == 0)
                                     {
 
                                         tableCreator.DeleteBorderTop(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y);
                                     }
 
-                                    if (formattigs.dgBottom > 0)
+                                    if (formatting.dgBottom > 0)
                                     {
-                                        tableCreator.SetBorderBottom(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formattigs.dgBottom), GetColorString(formattigs.icvBottom), GetBorderStyle(formattigs.dgBottom));
+                                        tableCreator.SetBorderBottom(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formatting.dgBottom), GetColorString(formatting.icvBottom), GetBorderStyle(formatting.dgBottom));
                                     }
-                                    else if (formattigs.dgBottom == 0)
+                                    else if (formatting.dgBottom == 0)
                                     {
                                         tableCreator.DeleteBorderBottom(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y);
                                     }
 
-                                    if (formattigs.dgLeft > 0)
+                                    if (formatting.dgLeft > 0)
                                     {
-                                        bool cellDataExist = true;
+                                        bool drawLeftBorder = true;
                                         if (beforeExist == true)
                                         {
                                             // A left border equal to the previous cell's right
                                             // border in the same run is not drawn again.
-                                            if (newFormat.dgRight == formattigs.dgLeft)
+                                            if (lastFormat.dgRight == formatting.dgLeft)
                                             {
-                                                cellDataExist = false;
+                                                drawLeftBorder = false;
                                             }
                                         }
 
-                                        if (cellDataExist)
+                                        if (drawLeftBorder)
                                         {
-                                            tableCreator.SetBorderLeft(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formattigs.dgLeft), GetColorString(formattigs.icvLeft), GetBorderStyle(formattigs.dgLeft));
+                                            tableCreator.SetBorderLeft(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formatting.dgLeft), GetColorString(formatting.icvLeft), GetBorderStyle(formatting.dgLeft));
                                         }
                                     }
-                                    else if (formattigs.dgLeft == 0)
+                                    else if (formatting.dgLeft == 0)
                                     {
                                         tableCreator.DeleteBorderLeft(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y);
                                     }
 
-                                    if (formattigs.dgRight > 0)
+                                    if (formatting.dgRight > 0)
                                     {
-                                        tableCreator.SetBorderRight(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formattigs.dgRight), GetColorString(formattigs.icvRight), GetBorderStyle(formattigs.dgRight));
+                                        tableCreator.SetBorderRight(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, GetBorderWeight(formatting.dgRight), GetColorString(formatting.icvRight), GetBorderStyle(formatting.dgRight));
                                     }
-                                    else if (formattigs.dgRight == 0)
+                                    else if (formatting.dgRight == 0)
                                     {
                                         tableCreator.DeleteBorderRight(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y);
                                     }
 
-                                    newFormat = formattigs.CopyTo();
+                                    lastFormat = formatting.CopyTo();
                                     beforeExist = true;
 
                                     //フォント
@@ -1858,17 +1858,17 @@ namespace JalvoRia.ExcelCreator
                                     string colorStr = "";
                                     // Legacy files with a palette index use that index; otherwise
                                     // the rule's RGB value is used.
-                                    if (document.ExcelFileType == ExcelFileType.Excel2003 && formattigs.indexed > 0)
+                                    if (document.ExcelFileType == ExcelFileType.Excel2003 && formatting.indexed > 0)
                                     {
-                                        colorStr = GetColorString((int)formattigs.indexed);
+                                        colorStr = GetColorString(formatting.indexed);
                                     }
                                     else
                                     {
-                                        colorStr = GetColorString((int)formattigs.rgb);
+                                        colorStr = GetColorString(formatting.rgb);
                                     }
 
                                     //値・書式・セルの修正
-                                    if (formattigs.formatCode != null)
+                                    if (formatting.formatCode != null)
                                     {
                                         // A placeholder without a record (pos -1) has no text to read.
                                         if (viewData.cellData[cellDataIndex].pos >= 0)
@@ -1921,7 +1921,7 @@ namespace JalvoRia.ExcelCreator
                                             }
                                             value = helpInfo.ToString();
                                         }
-                                        StringBuilder newValue = new StringBuilder(JalvoRia.ExcelCreator.Format.FormatString(value, valueOnly, formattigs.formatCode, (int)formattigs.ifmt, ref newFormatType, ref newIsDate, true));
+                                        StringBuilder newValue = new StringBuilder(Format.FormatString(value, valueOnly, formatting.formatCode, formatting.ifmt, ref newFormatType, ref newIsDate, true));
 
                                         //先頭の制御文字を取り除く
                                         if (newValue.Length > 0 && (newValue[0] != '\0'))
@@ -1944,7 +1944,7 @@ namespace JalvoRia.ExcelCreator
                                             // into a number.
                                             valueType = newIsDate == true ? ValueType.Date : ValueType.Numeric;
                                         }
-                                        if (editMode == 99 || (editMode == 1 && formattigs.fLocked == 0) || (editMode == 2 && viewData.cellData[cellDataIndex].isNamedCell) ||
+                                        if (editMode == 99 || (editMode == 1 && formatting.fLocked == 0) || (editMode == 2 && viewData.cellData[cellDataIndex].isNamedCell) ||
                                             (editMode == 64 && fitPoint.X < 10 && fitPoint.Y < 15) ||
                                             string.IsNullOrEmpty(viewData.cellData[cellDataIndex].formula) == false)
                                         {
@@ -1957,7 +1957,7 @@ namespace JalvoRia.ExcelCreator
                                                     int plus = 0;
                                                     int minus = -1;
                                                     int zero = -1;
-                                                    string format = GetFormat(formattigs.formatCode, ref plus, ref minus, ref zero);
+                                                    string format = GetFormat(formatting.formatCode, ref plus, ref minus, ref zero);
                                                     if (plus > 0 || minus > 0 || zero > 0)
                                                     {
                                                         string strColorPlus = plus == 0 ? colorStr : GetDefinedColorString(plus);
@@ -2011,9 +2011,9 @@ namespace JalvoRia.ExcelCreator
                                     // For i, b, u and strike a negative value means the cell's own
                                     // font, or the sheet default when there is no stored cell, is
                                     // kept.
-                                    if (formattigs.i >= 0)
+                                    if (formatting.i >= 0)
                                     {
-                                        fs = (formattigs.i == 0 ? FontStyle.Normal : FontStyle.Italic);
+                                        fs = (formatting.i == 0 ? FontStyle.Normal : FontStyle.Italic);
                                     }
                                     else if (font != null)
                                     {
@@ -2024,9 +2024,9 @@ namespace JalvoRia.ExcelCreator
                                         fs = GetFontStyle(viewData.defFontStyle);
                                     }
                                     FontWeight fw;
-                                    if (formattigs.b >= 0)
+                                    if (formatting.b >= 0)
                                     {
-                                        fw = (formattigs.b == 0 ? FontWeight.Normal : FontWeight.Bold);
+                                        fw = (formatting.b == 0 ? FontWeight.Normal : FontWeight.Bold);
                                     }
                                     else if (font != null)
                                     {
@@ -2039,11 +2039,11 @@ namespace JalvoRia.ExcelCreator
                                     string pt = "";
                                     if (font != null)
                                     {
-                                        pt = GetFontSize(font.fontPoint * (double)viewData.scale / 100.0, tableScale);
+                                        pt = GetFontSize(font.fontPoint * viewData.scale / 100.0, tableScale);
                                     }
                                     else
                                     {
-                                        pt = GetFontSize(viewData.defFontPoint * (double)viewData.scale / 100.0, tableScale);
+                                        pt = GetFontSize(viewData.defFontPoint * viewData.scale / 100.0, tableScale);
                                     }
                                     string fi = "";
                                     if (font != null)
@@ -2063,11 +2063,11 @@ namespace JalvoRia.ExcelCreator
                                     tableCreator.DeleteClass(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, "line-through", true);
                                     tableCreator.DeleteClass(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, "under-through", true);
 
-                                    if (formattigs.u > 0)
+                                    if (formatting.u > 0)
                                     {
                                         uline = 1;
                                     }
-                                    else if (formattigs.u < 0)
+                                    else if (formatting.u < 0)
                                     {
                                         if (font != null)
                                         {
@@ -2081,11 +2081,11 @@ namespace JalvoRia.ExcelCreator
                                             uline = 1;
                                         }
                                     }
-                                    if (formattigs.strike > 0)
+                                    if (formatting.strike > 0)
                                     {
                                         uline += 2;
                                     }
-                                    else if (formattigs.strike < 0)
+                                    else if (formatting.strike < 0)
                                     {
                                         int fs2;
                                         if (font != null)
@@ -2139,7 +2139,7 @@ namespace JalvoRia.ExcelCreator
                                         tableCreator.SetClass(SelectMethod.Format, TableZone.All, 0, fitPoint.X, fitPoint.Y, formatClass, true);
                                     }
 
-                                    if (formattigs.formatCode != null)
+                                    if (formatting.formatCode != null)
                                     {
                                         if (value.IndexOf("\x0004") >= 0)
                                         {
@@ -2195,7 +2195,7 @@ namespace JalvoRia.ExcelCreator
                         patternImage.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
                         // GetBuffer returns the stream's whole internal buffer, which can be
                         // longer than the written data.
-                        base64Image = System.Convert.ToBase64String(stream.GetBuffer());
+                        base64Image = Convert.ToBase64String(stream.GetBuffer());
                         patterns.Add(patternKey, base64Image);
 
                         tableCreator.AddStyleSheet(".cellpattern" + patternKey, "background-image", "url(\"data:image/bmp;base64," + base64Image + "\")");
