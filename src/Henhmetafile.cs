@@ -11,7 +11,7 @@ namespace JalvoRia.ExcelCreator
 	{
 		// ---------------------------------------------------------------------
 		[DllImport("gdi32.dll", EntryPoint="DeleteEnhMetaFile")]
-		private static extern bool DeleteEnhMetaFile(System.IntPtr hEnhMetaFile);
+		private static extern bool DeleteEnhMetaFile(IntPtr hEnhMetaFile);
 
 		// ---------------------------------------------------------------------
 		protected bool disposed;
@@ -154,7 +154,7 @@ namespace JalvoRia.ExcelCreator
         /// Holds the rendered page image. Who disposes it is decided by the code that raises the
         /// event.
         /// </summary>
-        private global::System.Drawing.Image image;
+        private System.Drawing.Image image;
 
         /// <summary>
         /// 経過情報のデータを使用して、<see cref="ImagePageSavedEventArgs"/> クラスの新しいインスタンスを初期化します。

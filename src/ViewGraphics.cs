@@ -47,9 +47,9 @@ namespace JalvoRia.ExcelCreator {
 			this.document = doc;
 			this.imageType = ImageObject.ImageType.Bitmap;
 			// The document must not be null, since its resources are set at once.
-			// disableTransParent is still at its default here.
+			// disableTransparent is still at its default here.
 			this.document.Resources.ImageType = this.imageType;
-			this.document.Resources.DisableTransparent = disableTransParent;
+			this.document.Resources.DisableTransparent = disableTransparent;
 		}
 		/// <summary>
 		/// graphics mode
@@ -717,18 +717,18 @@ namespace JalvoRia.ExcelCreator {
 			// Decodes the bytes, scales them to width by height, and returns them as PNG. Every
 			// stream and bitmap is released before returning.
 			MemoryStream imageStream = new MemoryStream(imageBinary);
-			System.Drawing.Bitmap originalImage = new System.Drawing.Bitmap(imageStream);
-			System.Drawing.Bitmap newImage = new System.Drawing.Bitmap(originalImage, width, height);
+			Bitmap originalImage = new Bitmap(imageStream);
+			Bitmap newImage = new Bitmap(originalImage, width, height);
 			MemoryStream dataStream = new MemoryStream();
 			newImage.Save(dataStream, ImageFormat.Png);
-			byte[] pngBynary = dataStream.ToArray();
+			byte[] pngBinary = dataStream.ToArray();
 			dataStream.Close();
 			dataStream.Dispose();
 			newImage.Dispose();
 			originalImage.Dispose();
 			imageStream.Close();
 			imageStream.Dispose();
-			return pngBynary;
+			return pngBinary;
 		}
 		#endregion
 		#region TextMap
@@ -1039,8 +1039,8 @@ namespace JalvoRia.ExcelCreator {
 			// The single character range is widened to cover the whole stripped text. regions[0]
 			// is then the box of all displayed characters. The range and format fields are shared,
 			// so this method is not reentrant.
-			charactorRanges[0].Length = text.Length;
-			stringFormat.SetMeasurableCharacterRanges(charactorRanges);
+			characterRanges[0].Length = text.Length;
+			stringFormat.SetMeasurableCharacterRanges(characterRanges);
 			// This always measures on viewGraphics, whatever the mode, inside the fixed 65536 by
 			// 65536 layout rectangle.
 			Region[] regions = viewGraphics.MeasureCharacterRanges(text, font, rcLayout, stringFormat);
@@ -1070,7 +1070,7 @@ namespace JalvoRia.ExcelCreator {
 				return;
 			PointF[] relpos = new PointF[points.Length];
 			for(int i=0 ; i<points.Length ; i++)
-				relpos[i] = new PointF((float)points[i].X, (float)points[i].Y);
+				relpos[i] = new PointF(points[i].X, points[i].Y);
 			CalculateDrawArea(relpos);
 		}
 		/// <summary>
@@ -1210,11 +1210,9 @@ namespace JalvoRia.ExcelCreator {
 		private RectangleF rcBounds = new RectangleF(0, 0 ,0, 0);
 		private PDF.Document document;
 		ImageObject.ImageType imageType;
-		private bool disableTransParent;
-
-		private global::System.Drawing.Point offset;
+		private bool disableTransparent;
 		// for StringMap.
-		CharacterRange[] charactorRanges = { new CharacterRange(0, 1) };
+		CharacterRange[] characterRanges = { new CharacterRange(0, 1) };
 		StringFormat stringFormat = new StringFormat(StringFormatFlags.MeasureTrailingSpaces);
 		/// <summary>
 		/// The layout box for measuring text. It is large enough that ordinary text does not wrap.
