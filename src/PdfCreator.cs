@@ -534,7 +534,7 @@ namespace JalvoRia.ExcelCreator
             return this.SavePDF( saveStream , false );
         }
 
-        public ErrorNo SaveAs( System.IO.Stream saveStream, bool delete )
+        public ErrorNo SaveAs( Stream saveStream, bool delete )
         {
             return this.SavePDF(saveStream, delete);
         }
@@ -565,8 +565,6 @@ namespace JalvoRia.ExcelCreator
             this.document.ApplyPrintTitle = this.applyPrintTitle;
             this.document.ApplyFormula = this.applyFormula;
             this.document.LimitCellPosition = this.limitCellPosition;
-
-            this.document.PdfEUDCFiles = this.pdfEudcFiles;
 
             // The same PdfQuality value is used as both horizontal and vertical DPI.
             this.view.SetDpi( this.PdfQuality , this.PdfQuality );
@@ -636,8 +634,6 @@ namespace JalvoRia.ExcelCreator
             this.document.ApplyPrintTitle = this.applyPrintTitle;
             this.document.ApplyFormula = this.applyFormula;
             this.document.LimitCellPosition = this.limitCellPosition;
-
-            this.document.PdfEUDCFiles = this.pdfEudcFiles;
 
             this.view.SetDpi(this.PdfQuality, this.PdfQuality);
 
