@@ -12,7 +12,7 @@ namespace JalvoRia.ExcelCreator
 	/// </summary>
 	public static class Format
 	{
-		private static readonly CultureInfo en = CultureInfo.InvariantCulture;
+		private static readonly CultureInfo invariant = CultureInfo.InvariantCulture;
 		private static readonly string[] colorNames = { "black", "white", "red", "green", "blue", "yellow", "magenta", "cyan" };
 		/// <summary>Japanese built-in formats 27-36 and 50-58</summary>
 		private static readonly string[] japanese = { "[$-411]ge.m.d", "[$-411]ggge\"年\"m\"月\"d\"日\"", "[$-411]ggge\"年\"m\"月\"d\"日\"", "m/d/yy", "yyyy\"年\"m\"月\"d\"日\"", "h\"時\"mm\"分\"", "h\"時\"mm\"分\"ss\"秒\"", "yyyy\"年\"m\"月\"", "m\"月\"d\"日\"", "[$-411]ge.m.d",
@@ -76,16 +76,16 @@ namespace JalvoRia.ExcelCreator
 				v = Math.Abs(v);
 			}
 			formatType = index;
-			List<string> tokens2 = parts[index];
+			List<string> sectionTokens = parts[index];
 			string result;
-			if (tokens2.Exists(t => t[0] == 'D'))
+			if (sectionTokens.Exists(t => t[0] == 'D'))
 			{
 				isDate = true;
-				result = v < 0 || v > 2958465 ? "########" : FormatDate(tokens2, v);
+				result = v < 0 || v > 2958465 ? "########" : FormatDate(sectionTokens, v);
 			}
 			else
 			{
-				result = FormatNumber(tokens2, v);
+				result = FormatNumber(sectionTokens, v);
 			}
 			return (useMarker ? "\x0001" : "") + (minus ? "-" : "") + result;
 		}
@@ -177,7 +177,7 @@ namespace JalvoRia.ExcelCreator
 						case 'K':
 							string color = source.Substring(i + 1, Math.Min(6, source.Length - i - 1));
 							i += color.Length;
-							state.fontColor = color.Length == 6 && int.TryParse(color, NumberStyles.HexNumber, en, out n) ? NearestColor(n) : 8;
+							state.fontColor = color.Length == 6 && int.TryParse(color, NumberStyles.HexNumber, invariant, out n) ? NearestColor(n) : 8;
 							break;
 						case '"':
 							int end = source.IndexOf('"', i + 1);
@@ -377,7 +377,7 @@ namespace JalvoRia.ExcelCreator
 			int length = condition.Length > 2 && "=>".IndexOf(condition[2]) >= 0 ? 2 : 1;
 			string op = condition.Substring(1, length);
 			double n;
-			double.TryParse(condition.Substring(1 + length), NumberStyles.Float, en, out n);
+			double.TryParse(condition.Substring(1 + length), NumberStyles.Float, invariant, out n);
 			switch (op)
 			{
 				case "<": return v < n;
@@ -408,12 +408,12 @@ namespace JalvoRia.ExcelCreator
 			string s;
 			if (a >= 1e11 || a > 0 && a < 1e-4 && Math.Round(a, 9) != a)
 			{
-				s = a.ToString("0.#####E+00", en);
+				s = a.ToString("0.#####E+00", invariant);
 			}
 			else
 			{
 				int digits = a >= 1 ? (int)Math.Floor(Math.Log10(a)) + 1 : 1;
-				s = Math.Round(a, Math.Max(0, 10 - digits)).ToString("0.##########", en);
+				s = Math.Round(a, Math.Max(0, 10 - digits)).ToString("0.##########", invariant);
 			}
 			return (v < 0 ? "-" : "") + s;
 		}
@@ -510,7 +510,7 @@ namespace JalvoRia.ExcelCreator
 					(i < point ? ints : decs).Add(i);
 				}
 			}
-			string[] s = v.ToString("F" + decs.Count, en).Split('.');
+			string[] s = v.ToString("F" + decs.Count, invariant).Split('.');
 			string digits = s[0] == "0" ? "" : s[0];
 			char[] fraction = s.Length > 1 ? s[1].ToCharArray() : new char[0];
 			for (int k = decs.Count - 1; k >= 0 && fraction[k] == '0' && t[decs[k]] != "0"; k--)
@@ -660,7 +660,7 @@ namespace JalvoRia.ExcelCreator
 			int eraYear = date.Year;
 			foreach (string e in eras)
 			{
-				if (date >= DateTime.ParseExact(e.Substring(0, 8), "yyyyMMdd", en))
+				if (date >= DateTime.ParseExact(e.Substring(0, 8), "yyyyMMdd", invariant))
 				{
 					era = e.Substring(8);
 					eraYear = date.Year - int.Parse(e.Substring(0, 4)) + 1;
@@ -668,7 +668,7 @@ namespace JalvoRia.ExcelCreator
 				}
 			}
 			bool hasEra = t.Exists(x => x.StartsWith("Dg"));
-			DateTimeFormatInfo names = en.DateTimeFormat;
+			DateTimeFormatInfo names = invariant.DateTimeFormat;
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < t.Count; i++)
 			{
@@ -678,7 +678,7 @@ namespace JalvoRia.ExcelCreator
 				{
 					if (i == point && decimals > 0)
 					{
-						sb.Append('.').Append(Math.Round((time - Math.Floor(time)) * scale).ToString(new string('0', decimals), en));
+						sb.Append('.').Append(Math.Round((time - Math.Floor(time)) * scale).ToString(new string('0', decimals), invariant));
 						i += decimals;
 					}
 					else if (x[0] != 'C')
@@ -717,7 +717,7 @@ namespace JalvoRia.ExcelCreator
 						break;
 					case '[':
 						double total = Math.Floor(seconds / (x[2] == 'h' ? 3600 : x[2] == 'm' ? 60 : 1));
-						sb.Append(total.ToString(new string('0', n - 1), en));
+						sb.Append(total.ToString(new string('0', n - 1), invariant));
 						break;
 					case 'g':
 						sb.Append(era == null ? "" : n == 1 ? era.Substring(2) : n == 2 ? era.Substring(0, 1) : era.Substring(0, 2));
@@ -726,8 +726,7 @@ namespace JalvoRia.ExcelCreator
 						sb.Append(hasEra ? eraYear.ToString(n > 1 ? "00" : "0") : date.Year.ToString());
 						break;
 					default:
-						string mark = hour < 12 ? x.Substring(1, x.Length > 4 ? 2 : 1) : x.Substring(x.Length > 4 ? 4 : 3);
-						sb.Append(mark);
+						sb.Append(hour < 12 ? x.Substring(1, x.Length > 4 ? 2 : 1) : x.Substring(x.Length > 4 ? 4 : 3));
 						break;
 				}
 			}

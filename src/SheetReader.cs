@@ -8,7 +8,9 @@ using NPOI.SS.Formula;
 using NPOI.SS.Formula.Eval;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using NPOI.Util;
 using NPOI.XSSF.UserModel;
+using NPOI.XSSF.UserModel.Extensions;
 
 namespace JalvoRia.ExcelCreator
 {
@@ -186,7 +188,7 @@ namespace JalvoRia.ExcelCreator
 		/// </summary>
 		private int Pixels(double units)
 		{
-			return (int)((units + (int)(128 / this.digitWidth)) / 256 * this.digitWidth);
+			return (int)((units + 128 / this.digitWidth) / 256 * this.digitWidth);
 		}
 
 		private static long Key(int col, int row)
@@ -383,7 +385,7 @@ namespace JalvoRia.ExcelCreator
 				fLocked = (short)(style.IsLocked ? 1 : 0),
 				fWrap = (short)(style.WrapText ? 1 : 0),
 				alc = (int)style.Alignment,
-				alcV = style.VerticalAlignment == VerticalAlignment.None ? 2 : (int)style.VerticalAlignment
+				alcV = style.VerticalAlignment == VerticalAlignment.None ? (int)AlignmentStyle.Bottom : (int)style.VerticalAlignment
 			};
 			// a solid fill shows its foreground colour, which HtmlCreator and View read from icvBack;
 			// colours of absent fills and borders are cleared so that equal formats share an entry
@@ -468,7 +470,7 @@ namespace JalvoRia.ExcelCreator
 		/// </summary>
 		private static string RawText(IHeaderFooter h)
 		{
-			return h is HeaderFooter ? ((HeaderFooter)h).RawText : ((NPOI.XSSF.UserModel.Extensions.XSSFHeaderFooter)h).Text;
+			return h is HeaderFooter ? ((HeaderFooter)h).RawText : ((XSSFHeaderFooter)h).Text;
 		}
 
 		private void ReadPictures()
@@ -481,7 +483,7 @@ namespace JalvoRia.ExcelCreator
 				IClientAnchor a = picture == null ? null : picture.ClientAnchor;
 				if (a != null)
 				{
-					int div = this.xlsx ? 9525 : 1;
+					int div = this.xlsx ? Units.EMU_PER_PIXEL : 1;
 					this.data.shapeInfo.Add(new ShapeInfo
 					{
 						rect = new Rectangle(a.Col1, a.Row1, a.Col2, a.Row2),
