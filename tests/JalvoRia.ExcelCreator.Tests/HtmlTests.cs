@@ -192,6 +192,19 @@ namespace JalvoRia.ExcelCreator.Tests
 		}
 
 		[Fact]
+		public void ScriptStringAddsSlashAndPrintScriptOnlyWhenAsked()
+		{
+			HtmlCreator creator = new HtmlCreator();
+			string plain = creator.GetScriptString("js", false);
+			Assert.Contains("src=\"js/tablecreator.js\"", plain);
+			Assert.DoesNotContain("print();", plain);
+			string print = creator.GetScriptString("js/", true);
+			Assert.Contains("src=\"js/formula.js\"", print);
+			Assert.DoesNotContain("js//", print);
+			Assert.Contains("print();", print);
+		}
+
+		[Fact]
 		public void GetDefaultHtmlDrawsTheEmptyGrid()
 		{
 			string html = new HtmlCreator().GetDefaultHtml(4, 3);

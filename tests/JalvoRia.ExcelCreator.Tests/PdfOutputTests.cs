@@ -204,7 +204,7 @@ namespace JalvoRia.ExcelCreator.Tests
 			using (PdfCreator creator = new PdfCreator(path))
 			{
 				creator.PdfQuality = 96;
-				creator.CanvasImages = new List<CanvasImage> { new CanvasImage { imageType = JalvoRia.ExcelCreator.Type.Png, imageBinary = png.ToArray(), x = 1, y = 2, width = 40, height = 40 } };
+				creator.CanvasImages = new List<CanvasImage> { new CanvasImage { imageType = Type.Png, imageBinary = png.ToArray(), x = 1, y = 2, width = 40, height = 40 } };
 				creator.View.ImagePageSaved += (s, e) =>
 				{
 					pages.Add(e.PageNumber);

@@ -493,7 +493,7 @@ namespace JalvoRia.PDF.Drawing
 				this.document.PlainNames[plain[0]] = plain[1];
 			}
 			double size = font.Unit == GraphicsUnit.Pixel || font.Unit == GraphicsUnit.World ? font.Size : font.SizeInPoints * this.dpiY / 72;
-			return new XFont(name, size, (XFontStyleEx)(int)font.Style, new XPdfFontOptions(PdfFontEncoding.Unicode, whole ? PdfFontEmbedding.EmbedCompleteFontFile : PdfFontEmbedding.TryComputeSubset));
+			return new XFont(name, size, (XFontStyleEx)font.Style, new XPdfFontOptions(PdfFontEncoding.Unicode, whole ? PdfFontEmbedding.EmbedCompleteFontFile : PdfFontEmbedding.TryComputeSubset));
 		}
 
 		private static XPen ToXPen(Pen pen)
@@ -506,7 +506,7 @@ namespace JalvoRia.PDF.Drawing
 			}
 			else
 			{
-				line.DashStyle = (XDashStyle)(int)pen.DashStyle;
+				line.DashStyle = (XDashStyle)pen.DashStyle;
 			}
 			return line;
 		}
