@@ -167,7 +167,7 @@ namespace JalvoRia.ExcelCreator.Tests
 		{
 			string path = Build(".xlsx", (book, sheet) =>
 			{
-				sheet.PrintSetup.PaperSize = (short)PaperSize.A4;
+				sheet.PrintSetup.PaperSize = 9;
 				sheet.SetRowBreak(0);
 				Cell(sheet, 0, 0).SetCellValue("one");
 				Cell(sheet, 1, 0).SetCellValue("two");
